@@ -776,7 +776,7 @@ namespace ZalneTro
                                     drive_info_BP.Text = sv_dpm.ping_msg_body;
                                 }
                                 break;
-                            case CommandType.GET_PAGE_LIST:
+                            case CommandType.SEND_INDEX:
                                 indexCB.Items.Clear();
                                 foreach (SV_Page page in sv_dpm.Sorted_SV_Pages())
                                 {
@@ -802,7 +802,7 @@ namespace ZalneTro
                                 MessageBox.Show(serial_status, "Serial Test Status");
                                 break;
 
-                            case CommandType.GET_PARAM:
+                            case CommandType.SEND_OBJECT:
                                 // Objects arriving for a page other than the one shown are
                                 // consumed and not displayed.
                                 if (sv_dpm.ObjectInPage((ushort)response.index, this.current_page))
@@ -812,7 +812,7 @@ namespace ZalneTro
                                 }
                                 break;
 
-                            case CommandType.GET_PARAM_VALUE:
+                            case CommandType.UPDATE_OBJECT:
                                 // Value updates that arrive while another tab is selected are
                                 // consumed and dropped.
                                 if (tabControl.SelectedTab == tabPage1_ControlPanel)
@@ -837,14 +837,14 @@ namespace ZalneTro
                                 }
                                 break;
 
-                            case CommandType.SAVE:
+                            case CommandType.SAVE_CHANGES:
                                 // A finished save restores the buttons the same way as the manual
                                 // "Assume Save Complete" button.
                                 CancelSaveChanges_Click(null, null);
                                 drive_status_BP.Text = "READY";
                                 break;
 
-                            case CommandType.GET_ERROR_LOG_CONTENTS:
+                            case CommandType.ERASE_EEPROM:
                                 errorLogView1.FormatComplete();
                                 break;
 

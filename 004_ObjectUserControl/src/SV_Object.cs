@@ -14,6 +14,9 @@ namespace ObjectUserControl
     OBJECT_TYPE_MODIFIED,
     CHANGED_BY_UNKNOWN,
     IDLE,
+    ERROR,
+    CHANGED,
+    READ,
   }
   public class SV_Object
   {

@@ -798,7 +798,7 @@ namespace ServoTools
 	private void Ping()
 	{
 
-		if (this.pkt.PKT_Status() == PacketController.PKT_TRANSMIT_STATUS.NOT_INITIALIZED)
+		if (this.pkt.PKT_Status() == PacketController.PKT_STATUS.INIT)
 		{
 			pkt.PKT_Init(port);
 		}

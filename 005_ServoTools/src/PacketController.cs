@@ -581,12 +581,9 @@ namespace ServoTools
 
 		/// <summary>
 		/// Waits for a request down from the target.  
-		//  Returns the expected number of items.  
-		//  Calls callback function when size is met, otherwise times out.
+		//  Calls callback function when a complete packet is in, otherwise times out.
 		/// </summary>
-		/// <param name="size"></param>
-		/// <returns></returns>
-		public void PKT_RequestReceiveMsg ( int size )
+		public void PKT_RequestReceiveMsg ()
 		{
 			// Data already buffered is parsed at once, so a reply that arrived before this call is
 			// still handled.

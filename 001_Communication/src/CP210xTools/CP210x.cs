@@ -330,7 +330,7 @@ namespace CP210xTools
 			// Calculate the number of currently attached CP210x devices
 
             status = CP210x_GetNumDevices(ref numDevices);
-			if (status != CP210x_STATUS.CP210x_SUCCESS)
+			if (status != CP210x_STATUS.SUCCESS)
 			{
 				numDevices = 0;
 			}
@@ -367,7 +367,7 @@ namespace CP210xTools
             CP210x_STATUS status = CP210x_STATUS.DEVICE_NOT_FOUND;
 
             status = CP210x_GetProductString(device_num, str, (uint) prod_str_flag);
-            if (status == CP210x_STATUS.CP210x_SUCCESS)
+            if (status == CP210x_STATUS.SUCCESS)
             {
                 int i = 0;
 

@@ -96,15 +96,6 @@ namespace Communication
         UNKNOWN = 153
     }
 
-    public enum MessageStatus
-    {
-        FRESH = 0,
-        SENT = 1,
-        RESPONDED = 2,
-        FINISHED = 3,
-        EXPIRED = 4
-    }
-
     public enum ResponseHandlerStatus
     {
         INVALID = 0,

@@ -50,14 +50,8 @@ namespace Communication {
     public CommLogForm(ref CommInterface comm, System.EventHandler close_event_handler) {
       InitializeComponent();
 
-      comm.input_log = new Utilities.SimpleLog(
-          priority: Utilities.LogPriority.TraceDebugging,
-          outputs: this.receivedLogT,
-          log_state_changes: false, write_to_debug: false, auto_flush: false);
-      comm.output_log = new Utilities.SimpleLog(
-          priority: Utilities.LogPriority.TraceDebugging,
-          outputs: this.sentLogT,
-          log_state_changes: false, write_to_debug: false, auto_flush: false);
+      comm.input_log = new Utilities.SimpleLog(Utilities.LogPriority.DEBUG, this.receivedLogT, false, false, false);
+      comm.output_log = new Utilities.SimpleLog(Utilities.LogPriority.DEBUG, this.sentLogT, false, false, false);
 
       this.Closed += close_event_handler;
       this.comm_ptr = comm;

@@ -23,9 +23,16 @@ namespace Communication
 				new SplitResponses_Ptr(SplitResponses));
 		}
 
+		/// <summary>
+		/// Without a port: no message handler, nothing is sent (offline work).
+		/// </summary>
+		protected CommunicationProtocol()
+		{
+		}
+
 		public void ClearMsgHandlerBuffer()
 		{
-			msg_handler.ClearBuffer();
+			msg_handler?.ClearBuffer();
 		}
 
 		/// <summary>
@@ -33,7 +40,7 @@ namespace Communication
 		/// </summary>
 		public virtual void Disconnect()
 		{
-			msg_handler.Disconnect();
+			msg_handler?.Disconnect();
 		}
 
 		/// <summary>

@@ -52,6 +52,15 @@ namespace Communication
                                       "57600","115200","128000","230400", "460800", "921600" };
 
         internal MSComm _rs232;
+
+        public RS232()
+        {
+            MSCommClass control = new MSCommClass();
+            control.OnComm += new DMSCommEvents_OnCommEventHandler(rs232_OnComm);
+            _rs232 = control;
+            ResetToDefault();
+        }
+
         /// <summary>
         /// Probes a port by opening and closing it on a throwaway control. Any exception counts as
         /// in use, so a port that does not exist also reports true.
