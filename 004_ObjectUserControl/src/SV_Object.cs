@@ -252,11 +252,11 @@ namespace ObjectUserControl
             for (i = 0; i < ((string)object_value).Length; i++)
             {
               // Each character is cut to one byte, so characters above 255 lose their high bits.
-              return_str += Utils.HexSwap(string.Format("{0:X4}", (UInt16)(byte)(((string)object_value)[i])));
+              return_str += string.Format("{0:X4}", (UInt16)(byte)(((string)object_value)[i]));
             }
             for (; i < SV_ObjectType.SizeOf(object_type); i++)
             {
-              return_str += Utils.HexSwap(string.Format("{0:X4}", (UInt16)(0)));
+              return_str += string.Format("{0:X4}", (UInt16)(0));
             }
             return return_str;
 

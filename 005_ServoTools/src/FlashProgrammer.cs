@@ -168,7 +168,7 @@ namespace ServoTools
 				new FlashSector("A", 0x3F8000, 0x3F9FFF),
 				new FlashSector("B", 0x3F6000, 0x3F7FFF),
 				new FlashSector("C", 0x3F2000, 0x3F5FFF),
-                new FlashSector("D", 0x3EE000, 0x3F7FFF),
+                new FlashSector("D", 0x3EE000, 0x3F1FFF),
                 new FlashSector("E", 0x3EA000, 0x3EDFFF),
                 new FlashSector("F", 0x3E6000, 0x3E9FFF),
                 new FlashSector("G", 0x3E2000, 0x3E5FFF),

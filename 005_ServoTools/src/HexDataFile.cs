@@ -224,8 +224,9 @@ namespace ServoTools
                 dot_index = 0;
                 foreach (HexDataBlock block in blocks)
                 {
-                    // Record length is written as 14 plus the block size, e.g. size 4 gives "%12".
-                    int length = 14 + block.size;
+                    // Record length counts the characters after '%': 14 plus two hex digits a
+                    // byte, e.g. size 4 gives "%16".
+                    int length = 14 + 2 * block.size;
                     dot_index++;
                     // Record type 8 for the last block and 6 for the others. "**" holds the place
                     // of the checksum until it is computed.
