@@ -263,6 +263,7 @@ namespace MSCommLib
 				}
 				if (poll(poll_fd, 1, 20) <= 0)
 					continue;
+				bool raise = false;
 				lock (port_lock)
 				{
 					if (generation != (int)reader_generation)
@@ -273,12 +274,12 @@ namespace MSCommLib
 						if (!(NullDiscard && chunk[i] == 0))
 							in_buffer.Add(chunk[i]);
 					if (n > 0 && RThreshold > 0 && in_buffer.Count >= RThreshold && !on_comm_pending)
-						on_comm_pending = true;
-					else
-						n = 0;
+						raise = on_comm_pending = true;
 				}
 				if (n <= 0)
-					Thread.Sleep(1);
+					Thread.Sleep(20);	// the other end is gone: nothing to read until it is back
+				else if (!raise)
+					continue;
 				else if (creator_context != null)
 					creator_context.Post(RaiseOnComm, null);
 				else

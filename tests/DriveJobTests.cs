@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Communication;
+using ObjectUserControl;
+using ServoTools;
+using Xunit;
+
+namespace ZalneTro.Tests
+{
+	/// <summary>
+	/// The jobs of MainForm and DeviceParamManager against the drive stand-in.
+	/// </summary>
+	public class DriveJobTests : IDisposable
+	{
+		readonly VirtualDrive drive;
+		readonly MainForm form;
+
+		public DriveJobTests()
+		{
+			Ui.Start();
+			drive = new VirtualDrive();
+			form = new MainForm();
+			form.Show();
+		}
+
+		public void Dispose()
+		{
+			if (Manager != null)
+				Ui.Click(form, "disconnectB_Click");
+			form.Close();
+			form.Dispose();
+			drive.Dispose();
+		}
+
+		DeviceParamManager Manager
+		{
+			get { return Ui.Get<DeviceParamManager>(form, "sv_dpm"); }
+		}
+
+		ObjectListUC ObjectList
+		{
+			get { return Ui.Get<ObjectListUC>(form, "objectListControl"); }
+		}
+
+		string Status(string panel)
+		{
+			return Ui.Get<StatusBarPanel>(form, panel).Text;
+		}
+
+		List<string> Connect()
+		{
+			List<string> dialogs = Ui.Dialogs(delegate
+			{
+				Ui.Click(form, "connectB_Click");
+				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Connected" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 6));
+			});
+			return dialogs;
+		}
+
+		SV_Object Object(ushort object_num)
+		{
+			return (SV_Object)Manager.sv_objects[object_num];
+		}
+
+		/// <summary>
+		/// As typing in the list does (ObjectValueSettingUC reports the parsed value to its ObjectUC).
+		/// </summary>
+		void Edit(ushort object_num, object value)
+		{
+			foreach (Control c in ObjectList.Controls.Find("SVO_" + object_num + "_" + Object(object_num).object_name, true))
+				((ObjectUC)c).ObjectModified(0, value);
+		}
+
+		bool DriveAnswered(string text)
+		{
+			return drive.Printout.Contains(text);
+		}
+
+		[Fact]
+		public void ConnectShowsTheDriveAndItsPages()
+		{
+			Assert.Empty(Connect());
+			Assert.Equal("2.10,Mar 14 2024,09:30:00,ZT-200", Status("drive_info_BP"));
+			ComboBox pages = Ui.Get<ComboBox>(form, "indexCB");
+			Assert.Equal(new object[] { "SystemStatus", "MotorParameters", "CurrentLoop", "SpeedLoop" }, new List<object>(System.Linq.Enumerable.Cast<object>(pages.Items)));
+			Assert.Equal(0, Manager.predefined_configuration_objects.NumberOfUnhandledObjects());
+			Assert.Equal("SystemStatus", ObjectList.PageNameText);
+			Assert.Equal("ZT-200 Servo Drive", Object(1).object_value);
+		}
+
+		[Fact]
+		public void ChoosingAPageListsItsObjects()
+		{
+			Connect();
+			Ui.Get<ComboBox>(form, "indexCB").SelectedIndex = 2;
+			Assert.True(Ui.Pump(() => ObjectList.PageNameText == "CurrentLoop" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 8));
+			Assert.Equal((short)-25, Object(0x0F).object_value);
+			Assert.Equal(0.35, ((Utilities.IQ_Base)Object(0x0D).object_value).float_val, 6);
+		}
+
+		[Fact]
+		public void EditedValuesAreWrittenToTheDriveAndSaved()
+		{
+			Connect();
+			Edit(3, (short)-40);
+			Ui.Click(form, "button1_Click");
+			Assert.True(Ui.Pump(() => DriveAnswered("0003,FFD8") && Object(3).status != SV_ObjectStatus.UPDATED_BY_DEVICE_MANAGER));
+			Assert.Equal((short)-40, Object(3).object_value);
+
+			Ui.Click(form, "button2_Click");
+			Assert.Equal("BUSY", Status("drive_status_BP"));
+			Assert.True(Ui.Pump(() => Status("drive_status_BP") == "READY"));
+			Assert.True(Ui.Get<Button>(form, "button2").Visible);
+			Assert.Contains("OBJECT 0003,S16,Temperature,FFD8", File.ReadAllText(drive.data_file));
+		}
+
+		[Fact]
+		public void AutoReloadKeepsReadingThePage()
+		{
+			Connect();
+			ulong sent = Ui.Get<MessageHandler>(Manager, "msg_handler").sent_messages;
+			Ui.Wait(2000);
+			Assert.True(Ui.Get<MessageHandler>(Manager, "msg_handler").sent_messages >= sent + 6);
+		}
+
+		[Fact]
+		public void ReloadDropsEditsAndShowsTheDrivesValues()
+		{
+			Connect();
+			Edit(4, (ushort)9);
+			Assert.Equal(SV_ObjectStatus.EDIT_BY_GUI, Object(4).status);
+			Ui.Click(form, "ReloadB_Click");
+			Assert.True(Ui.Pump(() => Object(4) != null && Object(4).status != SV_ObjectStatus.EDIT_BY_GUI && ObjectList.NumberOfObjects() == 6));
+			Assert.Equal((ushort)0, Object(4).object_value);
+		}
+
+		[Fact]
+		public void AssumeSaveCompleteStopsWaiting()
+		{
+			Connect();
+			drive.StopDrive();
+			Ui.Click(form, "button2_Click");
+			Ui.Click(form, "CancelSaveChanges_Click");
+			Assert.True(Ui.Get<Button>(form, "button2").Visible);
+			Assert.False(Ui.Get<Button>(form, "cancelSaveChangesB").Visible);
+		}
+
+		[Fact]
+		public void TestConnectionPassesWithTheDrive()
+		{
+			Connect();
+			List<string> dialogs = Ui.Dialogs(delegate
+			{
+				Ui.Click(form, "testConnectionB_Click");
+				Ui.Wait(1000);
+			});
+			Assert.Contains(dialogs, d => d.Contains("The SerialTest passed."));
+		}
+
+		[Fact]
+		public void DisconnectClosesThePort()
+		{
+			Connect();
+			CommInterface comm = Ui.Get<CommInterface>(form, "comm");
+			Ui.Click(form, "disconnectB_Click");
+			Assert.False(comm.port_open);
+			Assert.Null(Manager);
+			Assert.Equal("Disconnected", Status("comm_status_BP"));
+			Assert.True(Ui.Get<MenuItem>(form, "connectB").Enabled);
+		}
+
+		[Fact]
+		public void StatisticsAndLogWindowsShowTheTraffic()
+		{
+			Connect();
+			MenuItem statistics = Ui.Get<MenuItem>(form, "viewCommStatistics");
+			Ui.Click(form, "viewCommStatistics_Click");
+			Assert.False(statistics.Enabled);
+			Form statistics_form = Ui.Get<Form>(Manager, "commStatisticDialog");
+			Ui.Wait(1200);
+			Assert.Contains("Messages sent:", Ui.AllText(statistics_form));
+			statistics_form.Close();
+			Assert.True(statistics.Enabled);
+
+			Ui.Click(form, "viewCommLog_Click");
+			CommLogForm log_form = Ui.Get<CommLogForm>(Manager, "commLogForm");
+			Assert.True(Ui.Pump(() => Ui.AllText(log_form).Contains("H,03") && Ui.AllText(log_form).Contains("h,03")));
+			log_form.EnableLogToFile = true;
+			Ui.Wait(1500);
+			log_form.EnableLogToFile = false;
+			Assert.Contains("H,03", File.ReadAllText("log_send.txt"));
+			Assert.Contains("h,03", File.ReadAllText("log_received.txt"));
+			Ui.Click(log_form, "button1_Click");
+			Assert.Equal("", Ui.Get<RichTextBox>(Ui.Get<Utilities.LogUserControl>(log_form, "sentLogT"), "textBox").Text);
+			log_form.Close();
+		}
+
+		[Fact]
+		public void DriveInfoShowsThePingAnswer()
+		{
+			Connect();
+			string text = Ui.AllText(new DriveInfoDialog(Manager));
+			foreach (string field in new[] { "2.10", "Mar 14 2024", "09:30:00", "ZT-200" })
+				Assert.Contains(field, text);
+		}
+	}
+}
