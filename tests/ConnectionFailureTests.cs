@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using ObjectUserControl;
+using ServoTools;
+using Xunit;
+
+namespace ZalneTro.Tests
+{
+	/// <summary>
+	/// The warnings MainForm shows when the drive does not answer as expected.
+	/// </summary>
+	public class ConnectionFailureTests
+	{
+		static List<string> ConnectAndWait(MainForm form, Func<bool> until)
+		{
+			return Ui.Dialogs(delegate
+			{
+				Ui.Click(form, "connectB_Click");
+				Assert.True(Ui.Pump(until));
+			});
+		}
+
+		static string CommStatus(MainForm form)
+		{
+			return Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text;
+		}
+
+		[Fact]
+		public void NoAnswerToPingMeansNoConnection()
+		{
+			Ui.Start();
+			using (VirtualDrive cable = new VirtualDrive(start_drive: false))
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				List<string> dialogs = Ui.Dialogs(delegate
+				{
+					Ui.Click(form, "connectB_Click");
+					Assert.True(Ui.Pump(() => !Ui.Get<Communication.CommInterface>(form, "comm").port_open));
+					Ui.Wait(500);
+				});
+				Assert.Contains(dialogs, d => d.Contains("No Connection Can be Established!"));
+				Assert.NotEqual("Connected", CommStatus(form));
+			}
+		}
+
+		[Fact]
+		public void AMissingPredefinedObjectIsReported()
+		{
+			Ui.Start();
+			using (VirtualDrive drive = new VirtualDrive(VirtualDrive.sample.Replace("EEPROMStatus", "EEPROMState")))
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				List<string> dialogs = ConnectAndWait(form, () => CommStatus(form) == "Connected");
+				Assert.Contains(dialogs, d => d.Contains("could not be retrived") && d.Contains("SystemStatus/EEPROMStatus"));
+				Ui.Click(form, "disconnectB_Click");
+			}
+		}
+
+		[Fact]
+		public void AMissingPredefinedPageIsReported()
+		{
+			Ui.Start();
+			using (VirtualDrive drive = new VirtualDrive(VirtualDrive.sample.Replace(",SystemStatus", ",Status")))
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				List<string> dialogs = ConnectAndWait(form, () => CommStatus(form) == "Connected");
+				Assert.Contains(dialogs, d => d.Contains("Some of the pages for predefined objects") && d.Contains("SystemStatus"));
+				Ui.Click(form, "disconnectB_Click");
+			}
+		}
+
+		[Fact]
+		public void ADriveThatStopsAnsweringDisconnects()
+		{
+			Ui.Start();
+			using (VirtualDrive drive = new VirtualDrive())
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				ConnectAndWait(form, () => CommStatus(form) == "Connected");
+				drive.StopDrive();
+				List<string> dialogs = Ui.Dialogs(() => Assert.True(Ui.Pump(() => CommStatus(form) == "Disconnected")));
+				Assert.Contains(dialogs, d => d.Contains("The communication is lost!"));
+				Assert.Contains(dialogs, d => d.Contains("Device is disconnected!"));
+				Assert.False(Ui.Get<Communication.CommInterface>(form, "comm").port_open);
+			}
+		}
+
+		[Fact]
+		public void AnotherValueBackFromTheDriveIsWarnedAbout()
+		{
+			Ui.Start();
+			using (VirtualDrive cable = new VirtualDrive(start_drive: false))
+			using (ScriptedDrive drive = new ScriptedDrive(cable.DrivePath))
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				ConnectAndWait(form, () => CommStatus(form) == "Connected" && Ui.Get<ObjectListUC>(form, "objectListControl").NumberOfObjects() == 1);
+				DeviceParamManager manager = Ui.Get<DeviceParamManager>(form, "sv_dpm");
+				SV_Object obj = (SV_Object)manager.sv_objects[(ushort)0];
+				obj.object_value = (ushort)0x1234;
+				obj.status = SV_ObjectStatus.EDIT_BY_GUI;
+				List<string> dialogs = Ui.Dialogs(delegate
+				{
+					Ui.Click(form, "button1_Click");
+					Assert.True(Ui.Pump(() => obj.status != SV_ObjectStatus.UPDATED_BY_DEVICE_MANAGER));
+					Ui.Wait(300);
+				});
+				Assert.Contains(dialogs, d => d.Contains("did not return the correct updated value for EEPROMStatus"));
+				Assert.Equal((ushort)0x0007, obj.object_value);
+				Ui.Click(form, "disconnectB_Click");
+			}
+		}
+
+		/// <summary>
+		/// A drive of one object that keeps 0x0007 whatever is written to it.
+		/// </summary>
+		class ScriptedDrive : IDisposable
+		{
+			readonly FileStream port;
+
+			public ScriptedDrive(string path)
+			{
+				port = new FileStream(path, FileMode.Open, FileAccess.ReadWrite);
+				Thread thread = new Thread(Answer);
+				thread.IsBackground = true;
+				thread.Start();
+			}
+
+			static string Frame(string cmd, string body)
+			{
+				string frame = "h," + cmd + "\r\n" + body + "\r\nEnd,";
+				return frame + Utilities.Utils.CheckSumStr(frame) + "\r\n";
+			}
+
+			void Answer()
+			{
+				string input = "";
+				byte[] buffer = new byte[1024];
+				try
+				{
+					int n;
+					while ((n = port.Read(buffer, 0, buffer.Length)) > 0)
+					{
+						input += Utilities.Utils.ByteArrayToString(buffer).Substring(0, n);
+						int end;
+						while ((end = input.IndexOf("End,")) >= 0 && input.Length >= end + 10)
+						{
+							string cmd = input.Substring(2, 2);
+							input = input.Substring(end + 10);
+							string answer = cmd == "00" ? "1.0,Jan 1 2026,00:00:00,Scripted" : cmd == "01" ? "0000,0000,SystemStatus"
+								: cmd == "02" ? "0000,U16,EEPROMStatus,0007" : "0000,0007";
+							byte[] bytes = Utilities.Utils.StringToByteArray(Frame(cmd, answer));
+							port.Write(bytes, 0, bytes.Length);
+							port.Flush();
+						}
+					}
+				}
+				catch (IOException)
+				{
+				}
+			}
+
+			public void Dispose()
+			{
+				port.Dispose();
+			}
+		}
+	}
+}
