@@ -19,17 +19,20 @@ namespace ZalneTro.Tests
 	/// </summary>
 	static class Ui
 	{
-		public static readonly StringWriter log_text = new StringWriter();
+		/// <summary>
+		/// What the program logged since the test started (a log that is collected closes its writer).
+		/// </summary>
+		public static StringWriter log_text;
 
 		static Ui()
 		{
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "zalnetro-tests-registry-" + Process.GetCurrentProcess().Id));
-			Environment.SetEnvironmentVariable("COMPORT_DIR", null);
-			DeviceParamManager.log = new SimpleLog(LogPriority.VERBOSE, new LogStream(TextWriter.Synchronized(log_text)), false, false, true);
 		}
 
 		public static void Start()
 		{
+			log_text = new StringWriter();
+			DeviceParamManager.log = new SimpleLog(LogPriority.VERBOSE, new LogStream(TextWriter.Synchronized(log_text)), false, false, true);
 			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 		}
 

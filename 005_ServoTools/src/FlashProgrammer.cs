@@ -1009,12 +1009,12 @@ namespace ServoTools
 				break;
 		}
 		
-		// FinishOperations leaves _status at IDLE, so the OperationTick that follows only
-		// refreshes the status display and does not start a new step.
+		// FinishOperations leaves the display at "Operations Completed" and _status at IDLE;
+		// any other state starts its step.
 		if(_status == OperationState.FINISHED)
 			FinishOperations();
-		
-		OperationTick();
+		else
+			OperationTick();
 	}
 
 	/// <summary>

@@ -696,7 +696,7 @@ namespace DriveStandIn
 				}
 				string frame = rx_text.Substring(0, end + 4);
 				uint sum;
-				bool ok = (end == 6 || (end >= 10 && rx_text.Substring(end - 2, 2) == "\r\n"))
+				bool ok = (end == 6 || (end >= 9 && rx_text.Substring(end - 2, 2) == "\r\n"))
 					&& uint.TryParse(rx_text.Substring(end + 4, 4), NumberStyles.AllowHexSpecifier, null, out sum) && sum == CheckSum(frame);
 				if (!ok)
 				{
@@ -752,11 +752,11 @@ namespace DriveStandIn
 						if (DriveTable.ValidValue(obj.type, f[1]))
 						{
 							obj.value = f[1].ToUpperInvariant();
-							note = "stored; ";
+							note = body + " (stored)";
 						}
 						else
 						{
-							note = "value refused for " + obj.type + "; ";
+							note = body + " (refused: not a " + obj.type + " value)";
 						}
 					}
 					answer = string.Format("{0:X4},{1}", obj.number, obj.value);
@@ -779,24 +779,26 @@ namespace DriveStandIn
 						break;
 					int first = Convert.ToInt32(f[0], 16);
 					int last = Convert.ToInt32(f[1], 16);
+					note = body + " (";
 					if (first <= 0xFFFF && last >= 0x3000)
 					{
 						for (int i = 0; i < DriveTable.LOG_SLOTS; i++)
 							table.log[i] = DriveTable.EMPTY_LOG;
-						note += "error log emptied; ";
+						note += "error log emptied ";
 					}
 					if (first <= 0x2010 && last >= 0)
 					{
 						foreach (DriveObject o in table.objects)
 							o.value = o.start_value;
-						note += "parameters restored; ";
+						note += "parameters restored ";
 					}
+					note = note.TrimEnd() + ")";
 					answer = "";
 					break;
 			}
 			if (note.Length == 0 && cmd != 5)
 				note = body;
-			Print("app: " + name + " " + note + " -> " + (answer == null ? "no answer" : answer.Length == 0 ? "answered (no body)" : answer.Replace("\r\n", " | ")));
+			Print("app: " + name + (note.Length > 0 ? " " + note : "") + " -> " + (answer == null ? "no answer" : answer.Length == 0 ? "answered (no body)" : answer.Replace("\r\n", " | ")));
 			return answer;
 		}
 
