@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+using ObjectUserControl;
+using ServoTools;
+using Xunit;
+
+namespace ZalneTro.Tests
+{
+	/// <summary>
+	/// Configuration files online and in simulation, and the Error Log View tab.
+	/// </summary>
+	public class FileAndErrorLogTests : IDisposable
+	{
+		readonly VirtualDrive drive;
+		readonly MainForm form;
+		readonly string file;
+
+		public FileAndErrorLogTests()
+		{
+			Ui.Start();
+			drive = new VirtualDrive();
+			file = Path.Combine(drive.dir, "configuration.xml");
+			form = new MainForm();
+			form.Show();
+			Ui.Dialogs(delegate
+			{
+				Ui.Click(form, "connectB_Click");
+				Assert.True(Ui.Pump(() => Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text == "Connected" && ObjectList.NumberOfObjects() == 6));
+			});
+		}
+
+		public void Dispose()
+		{
+			if (Manager != null)
+				Ui.Click(form, "disconnectB_Click");
+			form.Close();
+			form.Dispose();
+			drive.Dispose();
+		}
+
+		DeviceParamManager Manager
+		{
+			get { return Ui.Get<DeviceParamManager>(form, "sv_dpm"); }
+		}
+
+		ObjectListUC ObjectList
+		{
+			get { return Ui.Get<ObjectListUC>(form, "objectListControl"); }
+		}
+
+		ErrorLogView LogView
+		{
+			get { return Ui.Get<ErrorLogView>(form, "errorLogView1"); }
+		}
+
+		DataTable LogTable
+		{
+			get { return Ui.Get<DataTable>(LogView, "ErrorLogTable"); }
+		}
+
+		SV_Object Object(ushort object_num)
+		{
+			return (SV_Object)Manager.sv_objects[object_num];
+		}
+
+		[Fact]
+		public void ASavedConfigurationOpensInSimulation()
+		{
+			Manager.SaveToFile(file);
+			Ui.Click(form, "disconnectB_Click");
+			Ui.Click(form, "simulateB_Click");
+			Assert.Equal("Offline", Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text);
+			Manager.LoadFromFile(file);
+			Assert.True(Ui.Pump(() => ObjectList.PageNameText == "SystemStatus" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 6));
+			Assert.Equal("ZT-200 Servo Drive", Object(1).object_value);
+
+			foreach (Control c in ObjectList.Controls.Find("SVO_3_Temperature", true))
+				((ObjectUC)c).ObjectModified(0, (short)-7);
+			Manager.SaveToFile(file);
+			Assert.Contains("ObjectNumber=\"3\" ObjectName=\"Temperature\" ObjectValue=\"FFF9\"", File.ReadAllText(file));
+		}
+
+		[Fact]
+		public void AConfigurationOpenedOnlineIsWrittenByUpdateChanges()
+		{
+			Manager.SaveToFile(file);
+			File.WriteAllText(file, File.ReadAllText(file).Replace("ObjectValue=\"0023\"", "ObjectValue=\"0030\""));
+			Manager.LoadFromFile(file);
+			Assert.Equal(SV_ObjectStatus.EDIT_BY_GUI, Object(3).status);
+			Assert.Equal((short)0x30, Object(3).object_value);
+			Ui.Click(form, "button1_Click");
+			Assert.True(Ui.Pump(() => drive.Printout.Contains("UPDATE_OBJECT 0003,0030")));
+		}
+
+		[Fact]
+		public void OpenWithoutADeviceOffersSimulation()
+		{
+			Ui.Click(form, "disconnectB_Click");
+			Ui.Dialogs(() => Ui.Click(form, "menuItem10_Click"), delegate(Form dialog)
+			{
+				foreach (Control c in dialog.Controls)
+					if (c is Button && c.Text.Contains("Yes"))
+						((Button)c).PerformClick();
+			});
+			Assert.True(Ui.Get<MenuItem>(form, "simulateB").Checked);
+			Assert.Equal("Offline", Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text);
+		}
+
+		void DownloadLog()
+		{
+			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 1;
+			Ui.Click(LogView, "button1_Click");
+			Assert.True(LogView.Downloading);
+			Assert.True(Ui.Pump(() => !LogView.Downloading));
+		}
+
+		[Fact]
+		public void DownloadLogListsTheErrorsWithTheirDescriptions()
+		{
+			DownloadLog();
+			Assert.Equal(5, LogTable.Rows.Count);
+			DataRow first = LogTable.Select("Index = 0")[0];
+			Assert.Equal("1", first["Error Code"]);
+			Assert.Equal("Over current: 500 mA in phase 0", first["Description"]);
+
+			StringWriter saved = new StringWriter();
+			XmlTextWriter xtw = new XmlTextWriter(saved);
+			LogView.SaveAllErrorsToFile(ref xtw);
+			Assert.Equal(5, saved.ToString().Split(new[] { "<Error " }, StringSplitOptions.None).Length - 1);
+			Assert.Contains(">Over current: 500 mA in phase 0</Error>", saved.ToString());
+		}
+
+		[Fact]
+		public void FormattingTheErrorLogEmptiesIt()
+		{
+			DownloadLog();
+			Ui.Click(LogView, "earseLogOnlyB_Click");
+			Assert.True(Ui.Pump(() => drive.Printout.Contains("ERASE_EEPROM 3000,FFFF") && !LogView.Downloading && LogTable.Rows.Count == 0));
+		}
+
+		[Fact]
+		public void FormattingTheParametersRestoresTheirValues()
+		{
+			foreach (Control c in ObjectList.Controls.Find("SVO_3_Temperature", true))
+				((ObjectUC)c).ObjectModified(0, (short)-40);
+			Ui.Click(form, "button1_Click");
+			Assert.True(Ui.Pump(() => drive.Printout.Contains("UPDATE_OBJECT 0003,FFD8")));
+			DownloadLog();
+			Ui.Click(LogView, "eraseConstantOnlyB_Click");
+			Assert.True(Ui.Pump(() => drive.Printout.Contains("ERASE_EEPROM 0000,2010") && !LogView.Downloading));
+			Assert.Equal(5, LogTable.Rows.Count);
+			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 0;
+			Assert.True(Ui.Pump(() => Object(3).object_value.Equals((short)0x23)));
+		}
+	}
+}
