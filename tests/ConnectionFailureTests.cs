@@ -109,7 +109,7 @@ namespace ZalneTro.Tests
 				List<string> dialogs = Ui.Dialogs(delegate
 				{
 					Ui.Click(form, "button1_Click");
-					Assert.True(Ui.Pump(() => obj.status != SV_ObjectStatus.UPDATED_BY_DEVICE_MANAGER));
+					Assert.True(Ui.Pump(() => obj.status != SV_ObjectStatus.EDIT_BY_GUI));
 					Ui.Wait(300);
 				});
 				Assert.Contains(dialogs, d => d.Contains("did not return the correct updated value for EEPROMStatus"));

@@ -106,7 +106,7 @@ namespace ZalneTro.Tests
 			Connect();
 			Edit(3, (short)-40);
 			Ui.Click(form, "button1_Click");
-			Assert.True(Ui.Pump(() => DriveAnswered("0003,FFD8") && Object(3).status != SV_ObjectStatus.UPDATED_BY_DEVICE_MANAGER));
+			Assert.True(Ui.Pump(() => DriveAnswered("0003,FFD8") && Object(3).status != SV_ObjectStatus.EDIT_BY_GUI));
 			Assert.Equal((short)-40, Object(3).object_value);
 
 			Ui.Click(form, "button2_Click");
@@ -181,6 +181,7 @@ namespace ZalneTro.Tests
 			Form statistics_form = Ui.Get<Form>(Manager, "commStatisticDialog");
 			Ui.Wait(1200);
 			Assert.Contains("Messages sent:", Ui.AllText(statistics_form));
+			Assert.True(Ui.Get<CommInterface>(form, "comm").BytesWritten() > 100);
 			statistics_form.Close();
 			Assert.True(statistics.Enabled);
 

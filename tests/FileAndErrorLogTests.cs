@@ -148,7 +148,7 @@ namespace ZalneTro.Tests
 			foreach (Control c in ObjectList.Controls.Find("SVO_3_Temperature", true))
 				((ObjectUC)c).ObjectModified(0, (short)-40);
 			Ui.Click(form, "button1_Click");
-			Assert.True(Ui.Pump(() => drive.Printout.Contains("UPDATE_OBJECT 0003,FFD8")));
+			Assert.True(Ui.Pump(() => Object(3).status != SV_ObjectStatus.EDIT_BY_GUI));
 			DownloadLog();
 			Ui.Click(LogView, "eraseConstantOnlyB_Click");
 			Assert.True(Ui.Pump(() => drive.Printout.Contains("ERASE_EEPROM 0000,2010") && !LogView.Downloading));

@@ -33,7 +33,7 @@ namespace ZalneTro.Tests
 				var dialogs = Ui.Dialogs(() => Ui.Click(form, "menuItem7_Click"));
 				Assert.Single(dialogs);
 				Assert.Contains("About DSP Tool", dialogs[0]);
-				Assert.Contains("Version", dialogs[0]);
+				Assert.Contains("Version 1.0.0.0", dialogs[0]);
 			}
 		}
 

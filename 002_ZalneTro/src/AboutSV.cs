@@ -21,7 +21,7 @@ namespace ZalneTro
 		public AboutSV()
 		{
 			InitializeComponent();
-			versionT.Text = "Version " + Application.ProductVersion;
+			versionT.Text = "Version " + typeof(AboutSV).Assembly.GetName().Version;
 		}
 
 		/// <summary>

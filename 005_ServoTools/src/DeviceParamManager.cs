@@ -334,7 +334,6 @@ namespace ServoTools
 				if (obj == null || obj.status != SV_ObjectStatus.EDIT_BY_GUI)
 					continue;
 				string value = obj.ToTransmitString();
-				obj.status = SV_ObjectStatus.UPDATED_BY_DEVICE_MANAGER;
 				Send(CommandType.UPDATE_OBJECT, ObjectNumberText(n) + "," + value, delegate(string response)
 				{
 					string device_value = MsgGetBody(response).Split(',')[1];

@@ -299,7 +299,7 @@ namespace Communication
                 {
                     // Opening restarts the byte counters and the open timestamp. Closing leaves
                     // them as they are, so they can be read after close.
-                    if (value)
+                    if (value && !_rs232.PortOpen)
                     {
                         _bytes_read = 0;
                         _bytes_written = 0;
