@@ -49,6 +49,17 @@ namespace ZalneTro.Tests
 			return programmer;
 		}
 
+		BootLoader Loader()
+		{
+			USBControlPanel usb = new USBControlPanel();
+			usb.Port = "COM4";
+			BootLoader loader = new BootLoader(usb);
+			host.Controls.Add(loader);
+			host.Show();
+			loader.SelectFile(HexFile("boot.x00", 0x1111));
+			return loader;
+		}
+
 		static List<string> Execute(FlashProgrammer programmer)
 		{
 			return Ui.Dialogs(delegate
@@ -62,12 +73,7 @@ namespace ZalneTro.Tests
 		public void DownloadToDspBootsTheFileThroughTheBootRom()
 		{
 			Ui.Start();
-			USBControlPanel usb = new USBControlPanel();
-			usb.Port = "COM4";
-			BootLoader loader = new BootLoader(usb);
-			host.Controls.Add(loader);
-			host.Show();
-			loader.SelectFile(HexFile("boot.x00", 0x1111));
+			BootLoader loader = Loader();
 			loader.BootLoadStart();
 			Assert.True(Ui.Pump(() => loader.progressStatus1.status != null, 15000));
 			Assert.Equal("Bootloading Complete.", loader.progressStatus1.status_string);
@@ -79,12 +85,7 @@ namespace ZalneTro.Tests
 		{
 			Ui.Start();
 			drive.StopDrive();
-			USBControlPanel usb = new USBControlPanel();
-			usb.Port = "COM4";
-			BootLoader loader = new BootLoader(usb);
-			host.Controls.Add(loader);
-			host.Show();
-			loader.SelectFile(HexFile("boot.x00", 0x1111));
+			BootLoader loader = Loader();
 			List<string> dialogs = Ui.Dialogs(delegate
 			{
 				loader.BootLoadStart();

@@ -12,67 +12,8 @@ namespace ZalneTro.Tests
 	/// <summary>
 	/// The jobs of MainForm and DeviceParamManager against the drive stand-in.
 	/// </summary>
-	public class DriveJobTests : IDisposable
+	public class DriveJobTests : MainFormWithDrive
 	{
-		readonly VirtualDrive drive;
-		readonly MainForm form;
-
-		public DriveJobTests()
-		{
-			Ui.Start();
-			drive = new VirtualDrive();
-			form = new MainForm();
-			form.Show();
-		}
-
-		public void Dispose()
-		{
-			if (Manager != null)
-				Ui.Click(form, "disconnectB_Click");
-			form.Close();
-			form.Dispose();
-			drive.Dispose();
-		}
-
-		DeviceParamManager Manager
-		{
-			get { return Ui.Get<DeviceParamManager>(form, "sv_dpm"); }
-		}
-
-		ObjectListUC ObjectList
-		{
-			get { return Ui.Get<ObjectListUC>(form, "objectListControl"); }
-		}
-
-		string Status(string panel)
-		{
-			return Ui.Get<StatusBarPanel>(form, panel).Text;
-		}
-
-		List<string> Connect()
-		{
-			List<string> dialogs = Ui.Dialogs(delegate
-			{
-				Ui.Click(form, "connectB_Click");
-				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Connected" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 6));
-			});
-			return dialogs;
-		}
-
-		SV_Object Object(ushort object_num)
-		{
-			return (SV_Object)Manager.sv_objects[object_num];
-		}
-
-		/// <summary>
-		/// As typing in the list does (ObjectValueSettingUC reports the parsed value to its ObjectUC).
-		/// </summary>
-		void Edit(ushort object_num, object value)
-		{
-			foreach (Control c in ObjectList.Controls.Find("SVO_" + object_num + "_" + Object(object_num).object_name, true))
-				((ObjectUC)c).ObjectModified(0, value);
-		}
-
 		bool DriveAnswered(string text)
 		{
 			return drive.Printout.Contains(text);

@@ -13,43 +13,14 @@ namespace ZalneTro.Tests
 	/// <summary>
 	/// Configuration files online and in simulation, and the Error Log View tab.
 	/// </summary>
-	public class FileAndErrorLogTests : IDisposable
+	public class FileAndErrorLogTests : MainFormWithDrive
 	{
-		readonly VirtualDrive drive;
-		readonly MainForm form;
 		readonly string file;
 
 		public FileAndErrorLogTests()
 		{
-			Ui.Start();
-			drive = new VirtualDrive();
 			file = Path.Combine(drive.dir, "configuration.xml");
-			form = new MainForm();
-			form.Show();
-			Ui.Dialogs(delegate
-			{
-				Ui.Click(form, "connectB_Click");
-				Assert.True(Ui.Pump(() => Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text == "Connected" && ObjectList.NumberOfObjects() == 6));
-			});
-		}
-
-		public void Dispose()
-		{
-			if (Manager != null)
-				Ui.Click(form, "disconnectB_Click");
-			form.Close();
-			form.Dispose();
-			drive.Dispose();
-		}
-
-		DeviceParamManager Manager
-		{
-			get { return Ui.Get<DeviceParamManager>(form, "sv_dpm"); }
-		}
-
-		ObjectListUC ObjectList
-		{
-			get { return Ui.Get<ObjectListUC>(form, "objectListControl"); }
+			Connect();
 		}
 
 		ErrorLogView LogView
@@ -62,24 +33,18 @@ namespace ZalneTro.Tests
 			get { return Ui.Get<DataTable>(LogView, "ErrorLogTable"); }
 		}
 
-		SV_Object Object(ushort object_num)
-		{
-			return (SV_Object)Manager.sv_objects[object_num];
-		}
-
 		[Fact]
 		public void ASavedConfigurationOpensInSimulation()
 		{
 			Manager.SaveToFile(file);
 			Ui.Click(form, "disconnectB_Click");
 			Ui.Click(form, "simulateB_Click");
-			Assert.Equal("Offline", Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text);
+			Assert.Equal("Offline", Status("comm_status_BP"));
 			Manager.LoadFromFile(file);
 			Assert.True(Ui.Pump(() => ObjectList.PageNameText == "SystemStatus" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 6));
 			Assert.Equal("ZT-200 Servo Drive", Object(1).object_value);
 
-			foreach (Control c in ObjectList.Controls.Find("SVO_3_Temperature", true))
-				((ObjectUC)c).ObjectModified(0, (short)-7);
+			Edit(3, (short)-7);
 			Manager.SaveToFile(file);
 			Assert.Contains("ObjectNumber=\"3\" ObjectName=\"Temperature\" ObjectValue=\"FFF9\"", File.ReadAllText(file));
 		}
@@ -107,7 +72,7 @@ namespace ZalneTro.Tests
 						((Button)c).PerformClick();
 			});
 			Assert.True(Ui.Get<MenuItem>(form, "simulateB").Checked);
-			Assert.Equal("Offline", Ui.Get<StatusBarPanel>(form, "comm_status_BP").Text);
+			Assert.Equal("Offline", Status("comm_status_BP"));
 		}
 
 		void DownloadLog()
@@ -145,8 +110,7 @@ namespace ZalneTro.Tests
 		[Fact]
 		public void FormattingTheParametersRestoresTheirValues()
 		{
-			foreach (Control c in ObjectList.Controls.Find("SVO_3_Temperature", true))
-				((ObjectUC)c).ObjectModified(0, (short)-40);
+			Edit(3, (short)-40);
 			Ui.Click(form, "button1_Click");
 			Assert.True(Ui.Pump(() => Object(3).status != SV_ObjectStatus.EDIT_BY_GUI));
 			DownloadLog();

@@ -190,4 +190,71 @@ namespace ZalneTro.Tests
 			Directory.Delete(dir, true);
 		}
 	}
+
+	/// <summary>
+	/// MainForm started with the drive stand-in attached, as the start command runs it.
+	/// </summary>
+	public abstract class MainFormWithDrive : IDisposable
+	{
+		internal readonly VirtualDrive drive;
+		internal readonly MainForm form;
+
+		protected MainFormWithDrive()
+		{
+			Ui.Start();
+			drive = new VirtualDrive();
+			form = new MainForm();
+			form.Show();
+		}
+
+		public void Dispose()
+		{
+			if (Manager != null)
+				Ui.Click(form, "disconnectB_Click");
+			form.Close();
+			form.Dispose();
+			drive.Dispose();
+		}
+
+		internal DeviceParamManager Manager
+		{
+			get { return Ui.Get<DeviceParamManager>(form, "sv_dpm"); }
+		}
+
+		internal ObjectUserControl.ObjectListUC ObjectList
+		{
+			get { return Ui.Get<ObjectUserControl.ObjectListUC>(form, "objectListControl"); }
+		}
+
+		internal string Status(string panel)
+		{
+			return Ui.Get<StatusBarPanel>(form, panel).Text;
+		}
+
+		/// <summary>
+		/// Communication > Connect to Device, until the first page is listed.
+		/// </summary>
+		internal List<string> Connect()
+		{
+			return Ui.Dialogs(delegate
+			{
+				Ui.Click(form, "connectB_Click");
+				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Connected" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 6));
+			});
+		}
+
+		internal ObjectUserControl.SV_Object Object(ushort object_num)
+		{
+			return (ObjectUserControl.SV_Object)Manager.sv_objects[object_num];
+		}
+
+		/// <summary>
+		/// As typing in the list does (ObjectValueSettingUC reports the parsed value to its ObjectUC).
+		/// </summary>
+		internal void Edit(ushort object_num, object value)
+		{
+			foreach (Control c in ObjectList.Controls.Find("SVO_" + object_num + "_" + Object(object_num).object_name, true))
+				((ObjectUserControl.ObjectUC)c).ObjectModified(0, value);
+		}
+	}
 }
