@@ -47,32 +47,34 @@ namespace ZalneTro.Tests
 			}
 		}
 
-		[Fact]
-		public void AMissingPredefinedObjectIsReported()
+		/// <summary>
+		/// The dialogs shown while connecting to a drive of this data.
+		/// </summary>
+		static List<string> ConnectTo(string data)
 		{
 			Ui.Start();
-			using (VirtualDrive drive = new VirtualDrive(VirtualDrive.sample.Replace("EEPROMStatus", "EEPROMState")))
+			using (VirtualDrive drive = new VirtualDrive(data))
 			using (MainForm form = new MainForm())
 			{
 				form.Show();
 				List<string> dialogs = ConnectAndWait(form, () => CommStatus(form) == "Connected");
-				Assert.Contains(dialogs, d => d.Contains("could not be retrived") && d.Contains("SystemStatus/EEPROMStatus"));
 				Ui.Click(form, "disconnectB_Click");
+				return dialogs;
 			}
+		}
+
+		[Fact]
+		public void AMissingPredefinedObjectIsReported()
+		{
+			List<string> dialogs = ConnectTo(VirtualDrive.sample.Replace("EEPROMStatus", "EEPROMState"));
+			Assert.Contains(dialogs, d => d.Contains("could not be retrived") && d.Contains("SystemStatus/EEPROMStatus"));
 		}
 
 		[Fact]
 		public void AMissingPredefinedPageIsReported()
 		{
-			Ui.Start();
-			using (VirtualDrive drive = new VirtualDrive(VirtualDrive.sample.Replace(",SystemStatus", ",Status")))
-			using (MainForm form = new MainForm())
-			{
-				form.Show();
-				List<string> dialogs = ConnectAndWait(form, () => CommStatus(form) == "Connected");
-				Assert.Contains(dialogs, d => d.Contains("Some of the pages for predefined objects") && d.Contains("SystemStatus"));
-				Ui.Click(form, "disconnectB_Click");
-			}
+			List<string> dialogs = ConnectTo(VirtualDrive.sample.Replace(",SystemStatus", ",Status"));
+			Assert.Contains(dialogs, d => d.Contains("Some of the pages for predefined objects") && d.Contains("SystemStatus"));
 		}
 
 		[Fact]

@@ -39,6 +39,9 @@ namespace ZalneTro.Tests
 			Assert.True(Ui.Pump(() => ObjectList.PageNameText == "CurrentLoop" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 8));
 			Assert.Equal((short)-25, Object(0x0F).object_value);
 			Assert.Equal(0.35, ((Utilities.IQ_Base)Object(0x0D).object_value).float_val, 6);
+			Assert.Contains("\n-25\n", Ui.AllText(ObjectList));
+			ObjectList.ChangeAllViewsTo("HEX");
+			Assert.Contains("\nFFE7\n", Ui.AllText(ObjectList));
 		}
 
 		[Fact]
