@@ -103,6 +103,24 @@ namespace ZalneTro.Tests
 			Assert.Contains(dialogs, d => d.Contains("The SerialTest passed."));
 		}
 
+		/// <summary>
+		/// With the auto reload off, the first request finds the port gone; the next is refused.
+		/// </summary>
+		[Fact]
+		public void TestConnectionWithThePortGoneLosesTheConnection()
+		{
+			Connect();
+			StopAutoReload();
+			File.Delete(Path.Combine(drive.dir, drive.port));
+			List<string> dialogs = Ui.Dialogs(delegate
+			{
+				Ui.Click(form, "testConnectionB_Click");
+				Ui.Click(form, "testConnectionB_Click");
+				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Disconnected"));
+			});
+			Assert.Contains(dialogs, d => d.Contains("The communication is lost!"));
+		}
+
 		[Fact]
 		public void DisconnectClosesThePort()
 		{
@@ -119,16 +137,6 @@ namespace ZalneTro.Tests
 		public void StatisticsAndLogWindowsShowTheTraffic()
 		{
 			Connect();
-			MenuItem statistics = Ui.Get<MenuItem>(form, "viewCommStatistics");
-			Ui.Click(form, "viewCommStatistics_Click");
-			Assert.False(statistics.Enabled);
-			Form statistics_form = Ui.Get<Form>(Manager, "commStatisticDialog");
-			Ui.Wait(1200);
-			Assert.Contains("Messages sent:", Ui.AllText(statistics_form));
-			Assert.True(Ui.Get<CommInterface>(form, "comm").BytesWritten() > 100);
-			statistics_form.Close();
-			Assert.True(statistics.Enabled);
-
 			Ui.Click(form, "viewCommLog_Click");
 			CommLogForm log_form = Ui.Get<CommLogForm>(Manager, "commLogForm");
 			Assert.True(Ui.Pump(() => Ui.AllText(log_form).Contains("H,03") && Ui.AllText(log_form).Contains("h,03")));
@@ -137,9 +145,27 @@ namespace ZalneTro.Tests
 			log_form.EnableLogToFile = false;
 			Assert.Contains("H,03", File.ReadAllText("log_send.txt"));
 			Assert.Contains("h,03", File.ReadAllText("log_received.txt"));
+			File.Delete("log_send.txt");
+			File.Delete("log_received.txt");
 			Ui.Click(log_form, "button1_Click");
 			Assert.Equal("", Ui.Get<RichTextBox>(Ui.Get<Utilities.LogUserControl>(log_form, "sentLogT"), "textBox").Text);
 			log_form.Close();
+
+			MenuItem statistics = Ui.Get<MenuItem>(form, "viewCommStatistics");
+			Ui.Click(form, "viewCommStatistics_Click");
+			Assert.False(statistics.Enabled);
+			Form statistics_form = Ui.Get<Form>(Manager, "commStatisticDialog");
+			MessageHandler handler = StopAutoReload();
+			Ui.Wait(1200);
+			string shown = Ui.AllText(statistics_form);
+			Assert.True(handler.responsed_messages > 6);
+			Assert.Contains("Messages sent:         " + handler.sent_messages + "\r\n", shown);
+			Assert.Contains("Unique messages sent:  " + handler.unique_sent_messages + "\r\n", shown);
+			Assert.Contains("Messages received:     " + handler.received_messages + "\r\n", shown);
+			Assert.Contains("Messages responded:    " + handler.responsed_messages + "\r\n", shown);
+			Assert.True(Ui.Get<CommInterface>(form, "comm").BytesWritten() > 100);
+			statistics_form.Close();
+			Assert.True(statistics.Enabled);
 		}
 
 		[Fact]

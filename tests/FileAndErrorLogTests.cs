@@ -33,10 +33,34 @@ namespace ZalneTro.Tests
 			get { return Ui.Get<DataTable>(LogView, "ErrorLogTable"); }
 		}
 
+		/// <summary>
+		/// File > Save to File while connected: written once the objects not held yet have come in.
+		/// </summary>
+		void SaveConnected()
+		{
+			Manager.SaveToFile(file);
+			Assert.True(Ui.Pump(() => File.Exists(file)));
+		}
+
+		[Fact]
+		public void ASaveWhileConnectedHoldsEveryObjectOfEveryPage()
+		{
+			SaveConnected();
+			string saved = File.ReadAllText(file);
+			foreach (string line in VirtualDrive.sample.Split('\n'))
+			{
+				if (!line.StartsWith("OBJECT "))
+					continue;
+				string[] fields = line.Substring(7).Trim().Split(',');
+				Assert.Contains(string.Format("ObjectNumber=\"{0}\" ObjectName=\"{1}\" ObjectValue=\"{2}\" ObjectType=\"{3}\"",
+					Convert.ToInt32(fields[0], 16), fields[2], fields[3], fields[1]), saved);
+			}
+		}
+
 		[Fact]
 		public void ASavedConfigurationOpensInSimulation()
 		{
-			Manager.SaveToFile(file);
+			SaveConnected();
 			Ui.Click(form, "disconnectB_Click");
 			Ui.Click(form, "simulateB_Click");
 			Assert.Equal("Offline", Status("comm_status_BP"));
@@ -52,7 +76,7 @@ namespace ZalneTro.Tests
 		[Fact]
 		public void AConfigurationOpenedOnlineIsWrittenByUpdateChanges()
 		{
-			Manager.SaveToFile(file);
+			SaveConnected();
 			File.WriteAllText(file, File.ReadAllText(file).Replace("ObjectValue=\"0023\"", "ObjectValue=\"0030\""));
 			Manager.LoadFromFile(file);
 			Assert.Equal(SV_ObjectStatus.EDIT_BY_GUI, Object(3).status);
@@ -105,6 +129,19 @@ namespace ZalneTro.Tests
 			DownloadLog();
 			Ui.Click(LogView, "earseLogOnlyB_Click");
 			Assert.True(Ui.Pump(() => drive.Printout.Contains("ERASE_EEPROM 3000,FFFF") && !LogView.Downloading && LogTable.Rows.Count == 0));
+		}
+
+		[Fact]
+		public void AFormatTheDriveDoesNotAnswerGivesTheButtonsBack()
+		{
+			DownloadLog();
+			drive.StopDrive();
+			Ui.Dialogs(delegate
+			{
+				Ui.Click(LogView, "earseLogOnlyB_Click");
+				Assert.True(LogView.Downloading);
+				Assert.True(Ui.Pump(() => !LogView.Downloading, 20000));
+			});
 		}
 
 		[Fact]

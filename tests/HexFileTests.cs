@@ -80,6 +80,9 @@ namespace ZalneTro.Tests
 			Assert.Equal(10, sectors.CheckedIndices.Count);
 			Ui.Click(programmer, "menuItem2_Click");
 			Assert.Empty(sectors.CheckedIndices);
+
+			programmer.SelectFile(WriteHexFile(Path.Combine(dir, "end.x00"), 0x3F1FF0, 16, 1));
+			Assert.Equal(new[] { 3 }, new System.Collections.Generic.List<int>(System.Linq.Enumerable.Cast<int>(sectors.CheckedIndices)));
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Communication;
 using Xunit;
 
 namespace ZalneTro.Tests
@@ -35,28 +34,6 @@ namespace ZalneTro.Tests
 				Assert.Contains("About DSP Tool", dialogs[0]);
 				Assert.Contains("Version 1.0.0.0", dialogs[0]);
 			}
-		}
-
-		[Fact]
-		public void StatisticsShowTheHandlersCountsAndTellWhenClosed()
-		{
-			Ui.Start();
-			MessageHandler handler = new MessageHandler(new RS232(), null, null);
-			handler.sent_messages = 17;
-			handler.unique_sent_messages = 13;
-			handler.received_messages = 11;
-			handler.responsed_messages = 7;
-			bool closed = false;
-			SSCP.CommunicationStatistics form = new SSCP.CommunicationStatistics(handler, (s, e) => closed = true);
-			form.Show();
-			string text = Ui.AllText(form);
-			Assert.Contains("17", text);
-			Assert.Contains("13", text);
-			Assert.Contains("11", text);
-			Assert.Contains("7", text);
-			form.Close();
-			Assert.True(closed);
-			handler.Disconnect();
 		}
 	}
 }

@@ -26,7 +26,13 @@ namespace ZalneTro.Tests
 
 		static Ui()
 		{
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "zalnetro-tests-registry-" + Process.GetCurrentProcess().Id));
+			string registry = Path.Combine(Path.GetTempPath(), "zalnetro-tests-registry-" + Process.GetCurrentProcess().Id);
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+			AppDomain.CurrentDomain.DomainUnload += delegate
+			{
+				if (Directory.Exists(registry))
+					Directory.Delete(registry, true);
+			};
 		}
 
 		public static void Start()
@@ -241,6 +247,17 @@ namespace ZalneTro.Tests
 				Ui.Click(form, "connectB_Click");
 				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Connected" && ObjectList.ObjectsVisibility && ObjectList.NumberOfObjects() == 6));
 			});
+		}
+
+		/// <summary>
+		/// Update time "Only Once", until the requests sent so far are answered.
+		/// </summary>
+		internal Communication.MessageHandler StopAutoReload()
+		{
+			Communication.MessageHandler handler = Ui.Get<Communication.MessageHandler>(Manager, "msg_handler");
+			Ui.Get<ComboBox>(form, "updateTimerCB").SelectedIndex = 0;
+			Assert.True(Ui.Pump(() => handler.outbox.Count == 0));
+			return handler;
 		}
 
 		internal ObjectUserControl.SV_Object Object(ushort object_num)

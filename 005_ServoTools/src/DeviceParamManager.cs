@@ -84,7 +84,7 @@ namespace ServoTools
 			connection_status = ConnectionStatus.JUST_CREATED;
 			connection_status_form = new ConnectionStatusForm(predefined_configuration_objects.NumberOfUnhandledObjects());
 			connection_status_form.Show();
-			connection_status_form?.SetStatus(ConnectionStatus.JUST_CREATED);
+			connection_status_form.SetStatus(ConnectionStatus.JUST_CREATED);
 			Send(CommandType.PING, null, new ResponseHandler_Ptr(PingResponse));
 		}
 
@@ -93,7 +93,8 @@ namespace ServoTools
 			ping_msg_body = MsgGetBody(response);
 			AddResponse(new ResponseUpdateFlag(CommandType.PING, 0));
 			connection_status = ConnectionStatus.LOGIN_COMPLETE;
-			connection_status_form?.SetStatus(ConnectionStatus.LOGIN_COMPLETE);
+			if (connection_status_form != null)
+				connection_status_form.SetStatus(ConnectionStatus.LOGIN_COMPLETE);
 			Send(CommandType.SEND_INDEX, null, new ResponseHandler_Ptr(IndexResponse));
 			return ResponseHandlerStatus.VALID;
 		}
@@ -107,7 +108,8 @@ namespace ServoTools
 			}
 			AddResponse(new ResponseUpdateFlag(CommandType.SEND_INDEX));
 			connection_status = ConnectionStatus.INDEX_TABLE_COMPLETE;
-			connection_status_form?.SetStatus(ConnectionStatus.INDEX_TABLE_COMPLETE);
+			if (connection_status_form != null)
+				connection_status_form.SetStatus(ConnectionStatus.INDEX_TABLE_COMPLETE);
 
 			ArrayList expected_pages = new ArrayList();
 			foreach (string page_name in predefined_configuration_objects.ExpectedPages().Keys)
@@ -131,8 +133,8 @@ namespace ServoTools
 					Send(CommandType.SEND_OBJECT, ObjectNumberText(n), delegate(string object_response)
 					{
 						SV_Object obj = AddNewObject(object_response);
-						if (predefined_configuration_objects.object_lists.ContainsKey(obj.object_name))
-							connection_status_form?.SetStatus(ConnectionStatus.INDEX_TABLE_COMPLETE, predefined_configuration_objects.NumberOfUnhandledObjects(), obj.object_name);
+						if (predefined_configuration_objects.object_lists.ContainsKey(obj.object_name) && connection_status_form != null)
+							connection_status_form.SetStatus(ConnectionStatus.INDEX_TABLE_COMPLETE, predefined_configuration_objects.NumberOfUnhandledObjects(), obj.object_name);
 						if (--remaining == 0)
 							ConnectionComplete();
 						return ResponseHandlerStatus.VALID;
@@ -147,7 +149,8 @@ namespace ServoTools
 			if (predefined_configuration_objects.NumberOfUnhandledObjects() > 0)
 				AddResponse(new ResponseUpdateFlag(CommandType.PING, -2));
 			connection_status = ConnectionStatus.CONNECTION_INITIALZED;
-			connection_status_form?.SetStatus(ConnectionStatus.CONNECTION_INITIALZED);
+			if (connection_status_form != null)
+				connection_status_form.SetStatus(ConnectionStatus.CONNECTION_INITIALZED);
 			CloseConnectionStatusForm();
 		}
 
@@ -374,7 +377,7 @@ namespace ServoTools
 			string pattern = "";
 			for (int i = 0; i < SERIAL_TEST_LENGTH; i++)
 				pattern += (char)('0' + i % 75);
-			SendCommand(CommandType.SERIAL_TEST, pattern,
+			if (!SendCommand(CommandType.SERIAL_TEST, pattern,
 				delegate(string response)
 				{
 					AddResponse(new ResponseUpdateFlag(CommandType.SERIAL_TEST, 0));
@@ -383,7 +386,8 @@ namespace ServoTools
 				delegate(string request)
 				{
 					AddResponse(new ResponseUpdateFlag(CommandType.SERIAL_TEST, 2));
-				});
+				}))
+				LinkFailure(null);
 		}
 		#endregion
 
@@ -401,8 +405,39 @@ namespace ServoTools
 
 		/// <summary>
 		/// The pages with their objects as the drive holds them (SV_Object.ObjectXMLWriter).
+		/// Online, the objects not held yet are read first (SEND_OBJECT) and the file is written
+		/// once the last one has come in.
 		/// </summary>
 		public void SaveToFile(string filename)
+		{
+			ArrayList missing = new ArrayList();
+			if (!work_offline)
+			{
+				foreach (SV_Page page in sv_pages)
+				{
+					for (int n = page.start_object_num; n <= page.end_object_num; n++)
+					{
+						if (!sv_objects.ContainsKey((ushort)n))
+							missing.Add(n);
+					}
+				}
+			}
+			int remaining = missing.Count;
+			if (remaining == 0)
+				WriteConfiguration(filename);
+			foreach (int n in missing)
+			{
+				Send(CommandType.SEND_OBJECT, ObjectNumberText(n), delegate(string response)
+				{
+					AddNewObject(response);
+					if (--remaining == 0)
+						WriteConfiguration(filename);
+					return ResponseHandlerStatus.VALID;
+				});
+			}
+		}
+
+		void WriteConfiguration(string filename)
 		{
 			XmlTextWriter xtw = new XmlTextWriter(filename, System.Text.Encoding.ASCII);
 			xtw.Formatting = Formatting.Indented;
@@ -545,8 +580,18 @@ namespace ServoTools
 					AddResponse(new ResponseUpdateFlag(CommandType.ERASE_EEPROM));
 					return ResponseHandlerStatus.VALID;
 				},
-				new TooManyFailureHandler_Ptr(LinkFailure), SAVE_TIME_OUT, SAVE_RETRIES))
-				LinkFailure(null);
+				new TooManyFailureHandler_Ptr(EraseFailure), SAVE_TIME_OUT, SAVE_RETRIES))
+				EraseFailure(null);
+		}
+
+		/// <summary>
+		/// The view that started the erase gets its buttons back (FormatComplete never comes).
+		/// </summary>
+		void EraseFailure(string request)
+		{
+			ErrorLogView view = error_log_view;
+			OnViewThread(view, delegate { view.Downloading = false; });
+			LinkFailure(request);
 		}
 		#endregion
 	}

@@ -1175,7 +1175,8 @@ namespace ServoTools
 	}
 
 	/// <summary>
-	/// Sets a sector bit when any write block's range [address, address+size) overlaps that sector.
+	/// Sets a sector bit when any write block's words [address, address+size-1] overlap that sector
+	/// (the zero-size terminator block holds none).
 	/// It stops early once all 10 bits (1023) are set.
 	/// </summary>
 	public void AutoSelectSectors()
@@ -1191,7 +1192,7 @@ namespace ServoTools
 				foreach(HexDataBlock block in write_data.blocks)
 				{
 					count++;
-					if(sector.Overlap(block.address, block.address + block.size))
+					if(block.size > 0 && sector.Overlap(block.address, block.address + block.size - 1))
 					{
 						value |= mask;
 						break;

@@ -32,7 +32,8 @@ namespace Communication
 
 		public void ClearMsgHandlerBuffer()
 		{
-			msg_handler?.ClearBuffer();
+			if (msg_handler != null)
+				msg_handler.ClearBuffer();
 		}
 
 		/// <summary>
@@ -40,7 +41,8 @@ namespace Communication
 		/// </summary>
 		public virtual void Disconnect()
 		{
-			msg_handler?.Disconnect();
+			if (msg_handler != null)
+				msg_handler.Disconnect();
 		}
 
 		/// <summary>
