@@ -49,8 +49,10 @@ namespace ZalneTro.Tests
 			{
 				if (watch.ElapsedMilliseconds > timeout_ms)
 					return false;
+				// As promptly as the program's message loop: AutoBaud waits 25 ms for an echo that
+				// reaches it through a posted OnComm.
 				Application.DoEvents();
-				Thread.Sleep(10);
+				Thread.Sleep(1);
 			}
 			return true;
 		}
