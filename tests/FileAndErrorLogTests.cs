@@ -140,8 +140,13 @@ namespace ZalneTro.Tests
 			{
 				Ui.Click(LogView, "earseLogOnlyB_Click");
 				Assert.True(LogView.Downloading);
-				Assert.True(Ui.Pump(() => !LogView.Downloading, 20000));
+				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Disconnected", 20000));
 			});
+			drive.StartDrive();
+			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 0;
+			Connect();
+			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 1;
+			Assert.False(LogView.Downloading);
 		}
 
 		[Fact]
