@@ -14,6 +14,7 @@ namespace Utilities
 		private System.Windows.Forms.Timer timer1;
 		private System.ComponentModel.IContainer components;
 		private string buffer = "";
+		private object buffer_lock = new object();
 
 		public LogUserControl()
 			{
@@ -60,7 +61,7 @@ namespace Utilities
 		#endregion
 
 		public void	WriteLog(LogPriority p, string s)
-			{ buffer += s; }
+			{ lock (buffer_lock) buffer += s; }
 
 		public void CloseLog()
 			{}
@@ -84,22 +85,26 @@ namespace Utilities
 
 		private void timer1_Tick(object sender, System.EventArgs e)
 			{
-			if (buffer.Length>0) {
-				textBox.Text += buffer;
-				int l = textBox.Text.Length;
+			lock (buffer_lock)
+				{
+				if (buffer.Length>0) {
+					textBox.Text += buffer;
+					int l = textBox.Text.Length;
 
-				if (l > _max_length)
-					{
-					// Keeps the last max_length-5 characters so the "...\r\n" prefix brings the
-					// total back near max_length; e.g. length 3200 with max 3000 removes 205
-					// characters.
-					int offset = l - _max_length - 5;
-					if (offset < 0)
-						offset = 0;
-					textBox.Text = "...\r\n" + textBox.Text.Remove(0, offset);
+					if (l > _max_length)
+						{
+						// Keeps the last max_length-5 characters so the "...\r\n" prefix brings the
+						// total back near max_length; e.g. length 3200 with max 3000 removes 205
+						// characters.
+						int offset = l - _max_length + 5;
+						if (offset < 0)
+							offset = 0;
+						textBox.Text = "...\r\n" + textBox.Text.Remove(0, offset);
+						}
+					buffer = "";
+					textBox.SelectionStart = textBox.Text.Length;
+					textBox.ScrollToCaret();
 					}
-				buffer = "";
-				textBox.ScrollToCaret();
 				}
 			}
 		}

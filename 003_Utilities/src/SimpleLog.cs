@@ -18,7 +18,7 @@ namespace Utilities
 		/// Indexed by (int)LogPriority; it has nine entries, so UNCONDITIONAL has no name here.
 		/// </summary>
 		public string[] logNameStr = { 
-			"NOLOG","RESULT","FATAL","ERROR","WARN","INFO","STATUS","DEBUG","ALL" };
+			"NOLOG","RESULT","FATAL","ERROR","WARN","INFO","VERBOSE","DEBUG","ALL" };
 
 		protected ArrayList _log_outputs = new ArrayList();
 		
