@@ -121,14 +121,56 @@ namespace ZalneTro.Tests
 		}
 
 		/// <summary>
-		/// A drive of one object that keeps 0x0007 whatever is written to it.
+		/// A request sent on this link with one transmission: what became of it.
+		/// </summary>
+		static string SendOnce(string settings, int timeout_ms)
+		{
+			Communication.RS232 comm = new Communication.RS232();
+			comm.Settings = settings;
+			comm.port_open = true;
+			DeviceParamManager manager = new DeviceParamManager(comm);
+			string result = null;
+			manager.SendCommand(Communication.CommandType.SAVE_CHANGES, null,
+				delegate(string response) { result = "answered"; return Communication.ResponseHandlerStatus.VALID; },
+				delegate(string request) { result = "failed"; }, timeout_ms, 1);
+			Assert.True(Ui.Pump(() => result != null));
+			manager.Disconnect();
+			return result;
+		}
+
+		[Fact]
+		public void TheLastTransmissionWaitsItsWholeTimeout()
+		{
+			Ui.Start();
+			using (VirtualDrive cable = new VirtualDrive(start_drive: false))
+			using (ScriptedDrive drive = new ScriptedDrive(cable.DrivePath, 400))
+			{
+				Assert.Equal("answered", SendOnce("COM4,115200,n,8,1", 1000));
+			}
+		}
+
+		[Fact]
+		public void AWriteThatFailsUsesUpTheTransmissions()
+		{
+			Ui.Start();
+			using (VirtualDrive cable = new VirtualDrive())
+			{
+				// The bridge is attached, but COM9 is not there to be opened and written.
+				Assert.Equal("failed", SendOnce("COM9,115200,n,8,1", 100));
+			}
+		}
+
+		/// <summary>
+		/// A drive of one object that keeps 0x0007 whatever is written to it, answering after delay_ms.
 		/// </summary>
 		class ScriptedDrive : IDisposable
 		{
 			readonly FileStream port;
+			readonly int delay_ms;
 
-			public ScriptedDrive(string path)
+			public ScriptedDrive(string path, int delay_ms = 0)
 			{
+				this.delay_ms = delay_ms;
 				port = new FileStream(path, FileMode.Open, FileAccess.ReadWrite);
 				Thread thread = new Thread(Answer);
 				thread.IsBackground = true;
@@ -158,6 +200,7 @@ namespace ZalneTro.Tests
 							input = input.Substring(end + 10);
 							string answer = cmd == "00" ? "1.0,Jan 1 2026,00:00:00,Scripted" : cmd == "01" ? "0000,0000,SystemStatus"
 								: cmd == "02" ? "0000,U16,EEPROMStatus,0007" : "0000,0007";
+							Thread.Sleep(delay_ms);
 							byte[] bytes = Utilities.Utils.StringToByteArray(Frame(cmd, answer));
 							port.Write(bytes, 0, bytes.Length);
 							port.Flush();

@@ -220,7 +220,7 @@ namespace Communication
 				{
 					// remove the first letter and kepp on finding 
 					input_message = input_message.Substring(1);
-					break;
+					continue;
 				}
 			}
 
@@ -299,7 +299,7 @@ namespace Communication
 		{
 			string data = "HjH,00h,00\r\n1.0032.3,Jun 11 2005,17:26:41\r\nEnd,0881h,00\r\n2.0032.3,Jun 11 2005,17:26:41\rEnd,0881h,01\r\n0000,0005,Control\r\n0006,0008,HighSpeedLoop\r\n0009,000D,LowSpeedLoop\r\nEnd,14F5h,00\r\n3.0032.3,Jun 11 2005,17:26:41\r\nEnd,0883h,00\r\n4.0032.3,Jun 11 2005,1";			
 			// Each response below is checked against both commands: the matching command must give
-			// MATCHED and the other must give NOT_MATCHED.
+			// MATCHED and the other, whose code differs, NOT_RELATED.
 			ArrayList resps = SplitResponses(ref data);
 			string cmd_ping = "H,00\rEnd,xxxx";
 			string cmd_send_index = "H,01\nEnd,xxxx";
@@ -309,10 +309,10 @@ namespace Communication
 			if (result != TieResponseCommandStatus.MATCHED)
 				return false;
 			result = TieResponseCommand((string)resps[0], cmd_send_index);
-			if (result != TieResponseCommandStatus.NOT_MATCHED)
+			if (result != TieResponseCommandStatus.NOT_RELATED)
 				return false;
 			result = TieResponseCommand((string)resps[1], cmd_ping);
-			if (result != TieResponseCommandStatus.NOT_MATCHED)
+			if (result != TieResponseCommandStatus.NOT_RELATED)
 				return false;
 			result = TieResponseCommand((string)resps[1], cmd_send_index);
 			if (result != TieResponseCommandStatus.MATCHED)

@@ -123,7 +123,10 @@ namespace Communication
         public void ClearBuffer()
         {
             // Only the outbox is cleared; inbox and any partial input are kept.
-            outbox.Clear();
+            lock (outbox)
+            {
+                outbox.Clear();
+            }
         }
 
         #region SendMessage
@@ -161,6 +164,9 @@ namespace Communication
             }
             catch
             {
+                // A failed write uses up a transmission too, so the message still expires.
+                msg.no_of_retries--;
+                msg_timer.Enabled = true;
                 return false;
             }
         }
@@ -186,45 +192,48 @@ namespace Communication
                 received_messages += (ulong) responses_array.Count;
 
                 
-                /// Try to tie up the response to the outgoing message
-                if (outbox.Count > 0)
+                lock (outbox)
                 {
-                    // Only the head of the queue is outstanding, so replies are matched against it
-                    // alone.
-                    MessageHandlerElement msg = (MessageHandlerElement)outbox[0];
-                    TieResponseCommandStatus tieResponseCommandStatus;
-                    ResponseHandlerStatus responseHandlerStatus;
-
-                    foreach (string box_msg in responses_array)
+                    /// Try to tie up the response to the outgoing message
+                    if (outbox.Count > 0)
                     {
-                        tieResponseCommandStatus = TieResponseCommand(box_msg, msg.message);
-                        if (tieResponseCommandStatus == TieResponseCommandStatus.MATCHED)
+                        // Only the head of the queue is outstanding, so replies are matched against it
+                        // alone.
+                        MessageHandlerElement msg = (MessageHandlerElement)outbox[0];
+                        TieResponseCommandStatus tieResponseCommandStatus;
+                        ResponseHandlerStatus responseHandlerStatus;
+
+                        foreach (string box_msg in responses_array)
                         {
-                            // Once matched, the message leaves the queue whatever its handler
-                            // returns.
-                            outbox.Remove(msg);
-                            msg.status = MessageStatus.RESPONDED;
-                            msg.response_message = box_msg;
-
-                            responseHandlerStatus = msg.ResponseHandler(box_msg);
-
-                            if (responseHandlerStatus == ResponseHandlerStatus.VALID ||
-                                responseHandlerStatus == ResponseHandlerStatus.IGNORED)
+                            tieResponseCommandStatus = TieResponseCommand(box_msg, msg.message);
+                            if (tieResponseCommandStatus == TieResponseCommandStatus.MATCHED)
                             {
-                                responsed_messages++;
-                                msg.status = MessageStatus.FINISHED;
-                            }
+                                // Once matched, the message leaves the queue whatever its handler
+                                // returns.
+                                outbox.Remove(msg);
+                                msg.status = MessageStatus.RESPONDED;
+                                msg.response_message = box_msg;
 
-                            // Handle any other messages in the queue.
-                            HandleMessageQueue();
+                                responseHandlerStatus = msg.ResponseHandler(box_msg);
+
+                                if (responseHandlerStatus == ResponseHandlerStatus.VALID ||
+                                    responseHandlerStatus == ResponseHandlerStatus.IGNORED)
+                                {
+                                    responsed_messages++;
+                                    msg.status = MessageStatus.FINISHED;
+                                }
+
+                                // Handle any other messages in the queue.
+                                HandleMessageQueue();
+                            }
                         }
                     }
-                }
-                else 
-                {
-                    // With nothing outstanding, any received text is thrown away, along with any
-                    // partial response.
-                    input_message = "";
+                    else 
+                    {
+                        // With nothing outstanding, any received text is thrown away, along with any
+                        // partial response.
+                        input_message = "";
+                    }
                 }
             }
             msg_timer.Enabled = true;
@@ -239,39 +248,42 @@ namespace Communication
         private void MsgTimer(object sender, System.Timers.ElapsedEventArgs e)
         {
             msg_timer.Enabled = false;
-            if (outbox.Count > 0)
+            lock (outbox)
             {
-                MessageHandlerElement msg = (MessageHandlerElement)outbox[0];
-                //if we are fresh then send and start the timer
-                if (MessageStatus.FRESH == msg.status)
+                if (outbox.Count > 0)
                 {
-                    // The first send of a message happens here or in HandleMessageQueue, whichever
-                    // runs first.
-                    msg.timeout = msg.default_timeout;
-                    SendMessage(ref msg);
-                }
-                else if (MessageStatus.SENT == msg.status)
-                {
-                    // Expires only after a tick that finds the retries used up, so the last send
-                    // still gets a tick before failing.
-                    if (msg.no_of_retries <= 0)
+                    MessageHandlerElement msg = (MessageHandlerElement)outbox[0];
+                    //if we are fresh then send and start the timer
+                    if (MessageStatus.FRESH == msg.status)
                     {
-                        msg.status = MessageStatus.EXPIRED;
-                        outbox.Remove(msg);
-                        msg.TooManyFailureHandler(msg.message);
-                    } else if (msg.no_of_retries > 0)
+                        // The first send of a message happens here or in HandleMessageQueue, whichever
+                        // runs first.
+                        msg.timeout = msg.default_timeout;
+                        SendMessage(ref msg);
+                    }
+                    else if (MessageStatus.SENT == msg.status)
                     {
-                        // The timeout counts down one per 100 ms tick; when it reaches zero the
-                        // message is sent again.
-                        if (msg.timeout <= 0)
+                        // Expires once the retries are used up and the last send has had its
+                        // whole timeout.
+                        if (msg.no_of_retries <= 0 && msg.timeout <= 0)
                         {
-                            msg.timeout = msg.default_timeout;
+                            msg.status = MessageStatus.EXPIRED;
+                            outbox.Remove(msg);
+                            msg.TooManyFailureHandler(msg.message);
+                        } else
+                        {
+                            // The timeout counts down one per 100 ms tick; when it reaches zero the
+                            // message is sent again.
+                            if (msg.timeout <= 0)
+                            {
+                                msg.timeout = msg.default_timeout;
 
-                            SendMessage(ref msg);
-                        }
-                        else
-                        {
-                            msg.timeout--;
+                                SendMessage(ref msg);
+                            }
+                            else
+                            {
+                                msg.timeout--;
+                            }
                         }
                     }
                 }
@@ -285,13 +297,16 @@ namespace Communication
         /// </summary>
         private void HandleMessageQueue()
         {
-            if (outbox.Count > 0)
+            lock (outbox)
             {
-                MessageHandlerElement msg = (MessageHandlerElement)outbox[0];
-                if (MessageStatus.FRESH == msg.status)
+                if (outbox.Count > 0)
                 {
-                    msg.timeout = msg.default_timeout;
-                    SendMessage(ref msg);
+                    MessageHandlerElement msg = (MessageHandlerElement)outbox[0];
+                    if (MessageStatus.FRESH == msg.status)
+                    {
+                        msg.timeout = msg.default_timeout;
+                        SendMessage(ref msg);
+                    }
                 }
             }
         }

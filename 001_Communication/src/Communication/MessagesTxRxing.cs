@@ -252,7 +252,10 @@ namespace Communication
                     timeout_ticks = 1;
                 }
                 MessageHandlerElement msg = new MessageHandlerElement(msg_text, ResponseHandler, TooManyFailureHandler, timeout_ticks, number_of_retries);
-                outbox.Add(msg);
+                lock (outbox)
+                {
+                    outbox.Add(msg);
+                }
                 unique_sent_messages++;
                 // Sends the message at once if it is at the head of the queue; otherwise it waits
                 // behind earlier messages.

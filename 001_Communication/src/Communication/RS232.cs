@@ -384,7 +384,7 @@ namespace Communication
                     if (value == null) return result;
 
                     int i = 0;
-                    while (!char.IsDigit(value, i) && i < value.Length) i++;
+                    while (i < value.Length && !char.IsDigit(value, i)) i++;
 
                     value = value.Remove(0, i);
 

@@ -257,8 +257,7 @@ namespace Communication
 
         private void button1_Click(object sender, EventArgs e)
         {
-            // Cancel leaves changed false.
-            this.changed = true;
+            // Cancel, or an OK that is refused, leaves changed false.
             if (this.comCB.SelectedIndex < -1)
             {
                 MessageBox.Show("No Port selected", "Try again");
@@ -269,6 +268,7 @@ namespace Communication
             }
             else
             {
+                this.changed = true;
                 base.Close();
             }
         }
@@ -294,7 +294,7 @@ namespace Communication
                 return;
             }
             // Enter in any combo box opens the advanced settings.
-            if ((e.KeyChar == '\r') || (e.KeyChar == '\n'))
+            if (((e.KeyChar == '\r') || (e.KeyChar == '\n')) && this.button3.Visible)
             {
                 this.button3_Click(sender, null);
             }
