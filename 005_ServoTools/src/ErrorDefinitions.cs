@@ -42,6 +42,7 @@ namespace ServoTools
         private System.ComponentModel.IContainer components;
         private string filename = "ErrorDefs.xml";
         private uint index = 0;
+        private bool saved = false;
 
   		public ErrorDefinitions()
 		{
@@ -171,6 +172,8 @@ namespace ServoTools
             this.dataColumn7,
             this.dataColumn4});
             this.errorDefTable.TableName = "errorDefTable";
+            this.errorDefTable.RowChanged += new System.Data.DataRowChangeEventHandler(this.errorDefTable_RowChanged);
+            this.errorDefTable.RowDeleted += new System.Data.DataRowChangeEventHandler(this.errorDefTable_RowChanged);
             // 
             // dataColumn1
             // 
@@ -400,15 +403,18 @@ namespace ServoTools
 
         private void okB_Click(object sender, System.EventArgs e)
         {
-            // Set before saving and closing, so callers see OK.
-            this.DialogResult = DialogResult.OK;
+            // Saved first: a save that fails is reported and keeps the dialog open, so callers
+            // see OK only for saved definitions.
             saveB_Click(sender, e);
+            if (!saved) return;
+            this.DialogResult = DialogResult.OK;
             this.Close();
         }
 
         private void saveB_Click(object sender, System.EventArgs e)
         {
             XmlTextWriter tw = null;
+            saved = false;
             try
             {
                 // Overwrites the whole file on every save.
@@ -424,12 +430,13 @@ namespace ServoTools
                 foreach (System.Data.DataRow row in this.errorDefTable.Rows)
                 {
                     tw.WriteStartElement("Error");
-                    uint tmp = (uint)row["Error Code"];
-                    // Written in decimal, matching Convert.ToUInt32 on reload.
+                    object tmp = row["Error Code"];
+                    // Written in decimal, matching Convert.ToUInt32 on reload. A cell left empty
+                    // in the grid is written as "" (an empty Code reads back as 0).
                     tw.WriteAttributeString("Code", tmp.ToString());
-                    tw.WriteAttributeString("Type", (string)row["Data Type"]);
-                    tw.WriteAttributeString("View", (string)row["Data View"]);
-                    tw.WriteString((string)row["Description"]);
+                    tw.WriteAttributeString("Type", row["Data Type"].ToString());
+                    tw.WriteAttributeString("View", row["Data View"].ToString());
+                    tw.WriteString(row["Description"].ToString());
                     tw.WriteEndElement();
                     tw.WriteRaw("\r\n");
                 }
@@ -439,9 +446,11 @@ namespace ServoTools
                 tw.WriteEndElement();
 
                 tw.WriteEndDocument();
+                saved = true;
             }
-            catch
+            catch (Exception exp)
             {
+                MessageBox.Show("The error definitions could not be saved to " + filename + ":\r\n" + exp.Message, "Warning!");
             }
 
             if (tw != null)
@@ -458,8 +467,21 @@ namespace ServoTools
         /// detection and GetErrorDescription, so it must stay in step with the table.
         /// </summary>
         private Hashtable errorCodes = new Hashtable();
+
+        /// <summary>
+        /// Every row added, edited or deleted, in the grid or by addError, maps the codes anew.
+        /// </summary>
+        private void errorDefTable_RowChanged(object sender, System.Data.DataRowChangeEventArgs e)
+        {
+            errorCodes.Clear();
+            foreach (System.Data.DataRow row in this.errorDefTable.Rows)
+                if (!row.IsNull("Error Code"))
+                    errorCodes[row["Error Code"]] = row;
+        }
+
         private void Reload()
         {
+            XmlTextReader tr = null;
             try
             {
                 // Cleared together with the table so no key is left pointing at a removed row.
@@ -469,7 +491,7 @@ namespace ServoTools
                 // A missing file leaves an empty table, not an error.
                 if (!File.Exists(filename)) return;
 
-                XmlTextReader tr = new XmlTextReader(filename);
+                tr = new XmlTextReader(filename);
                 tr.WhitespaceHandling = WhitespaceHandling.None;
                 // External DTDs and entities in the file are not fetched.
                 tr.DtdProcessing = DtdProcessing.Ignore;
@@ -495,8 +517,12 @@ namespace ServoTools
                 }
                 tr.Close();
             }
-            catch
+            catch (Exception exp)
             {
+                // A file that cannot be read is closed and reported; the entries before the fault
+                // stay loaded.
+                if (tr != null) tr.Close();
+                MessageBox.Show("The error definitions could not be loaded from " + filename + ":\r\n" + exp.Message, "Warning!");
             }
         }
 
@@ -509,9 +535,9 @@ namespace ServoTools
         }
 
         /// <summary>
-        /// The code is parsed as decimal, so non-numeric or out-of-range text throws. An existing
-        /// code prompts the user; Yes overwrites that row in place, No leaves it untouched. The
-        /// prompt also appears when Reload meets a code twice in the file.
+        /// The code is parsed as decimal; non-numeric or out-of-range text is reported and not
+        /// added. An existing code prompts the user; Yes overwrites that row in place, No leaves
+        /// it untouched. The prompt also appears when Reload meets a code twice in the file.
         /// </summary>
         private void addError(string code, string description, string dataType, string dataView)
         {
@@ -544,14 +570,14 @@ namespace ServoTools
                 row["Data Type"] = dataType;
                 row["Data View"] = dataView;
             }
-            catch (Exception exp) { throw exp; }
+            catch (Exception exp) { MessageBox.Show("Error code " + code + " can not be added:\r\n" + exp.Message, "Warning!"); }
         }
 
         private void errorCode_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
-            // Only digits are typed in. MaxLength 10 matches the digit count of uint.MaxValue
-            // (4294967295).
-            if (!Char.IsDigit(e.KeyChar)) e.Handled = true;
+            // Only digits are typed in, and Backspace erases them. MaxLength 10 matches the digit
+            // count of uint.MaxValue (4294967295).
+            if (!Char.IsDigit(e.KeyChar) && e.KeyChar != '\b') e.Handled = true;
         }
 
         /// <summary>
@@ -568,8 +594,9 @@ namespace ServoTools
 
                 System.Data.DataRow row = (System.Data.DataRow)errorCodes[error_code];
 
-                string type = (string)row["Data Type"];
-                string view = (string)row["Data View"];
+                // Cells left empty in the grid read as "".
+                string type = row["Data Type"].ToString();
+                string view = row["Data View"].ToString();
 
                 object ddata1 = ObjectUserControl.SV_Object.QuickConvertToObject(type
                     , data1, 16);
@@ -579,7 +606,7 @@ namespace ServoTools
                 string sdata1 = ObjectUserControl.SV_Object.ToTextString(type, view, ddata1);
                 string sdata2 = ObjectUserControl.SV_Object.ToTextString(type, view, ddata2);
 
-                string sDescription = (string)row["Description"];
+                string sDescription = row["Description"].ToString();
                 sDescription = sDescription.Replace("[__data_1__]", sdata1);
                 sDescription = sDescription.Replace("[__data_2__]", sdata2);
 
