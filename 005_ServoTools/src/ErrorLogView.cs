@@ -492,7 +492,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 			XmlTextWriter xtw = null;
 			try
 			{
-				// The file is written in ASCII. Any error while writing is ignored, and the writer
+				// The file is written in ASCII. An error while writing is reported, and the writer
 				// is still closed afterwards.
 				xtw = new XmlTextWriter(sfd.FileName, System.Text.Encoding.ASCII);
 				xtw.WriteStartDocument();
@@ -506,8 +506,9 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 				xtw.WriteEndElement();
 				xtw.WriteEndDocument();
 			}
-			catch
+			catch(Exception ex)
 			{
+				MessageBox.Show("The error log could not be saved to " + sfd.FileName + ":\r\n" + ex.Message, "WARNING!");
 			}
 			if(xtw != null)
 				xtw.Close();
