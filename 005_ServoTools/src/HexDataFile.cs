@@ -127,6 +127,8 @@ namespace ServoTools
 
 		public bool OpenFromFile(string filename)
 		{
+			StreamReader lsb = null;
+			StreamReader msb = null;
 			try
 			{
 				blocks.Clear();
@@ -164,8 +166,10 @@ namespace ServoTools
 					hex2000.StartInfo.WorkingDirectory = file_dir;
 					hex2000.Start();
 					string error_message;
+					// The error stream is read while the output is, so neither pipe fills and stops it.
+					System.Threading.Tasks.Task<string> errors = hex2000.StandardError.ReadToEndAsync();
 					error_message = hex2000.StandardOutput.ReadToEnd();
-					error_message = hex2000.StandardError.ReadToEnd();
+					error_message = errors.Result;
 					// Wait for the exit so the generated files exist before the checks below.
 					hex2000.WaitForExit();
 				}
@@ -179,8 +183,8 @@ namespace ServoTools
 					MessageBox.Show("File " + msbname + " does not exist.");
 					return false;
 				}
-				StreamReader lsb = new StreamReader(lsbname);
-				StreamReader msb = new StreamReader(msbname);
+				lsb = new StreamReader(lsbname);
+				msb = new StreamReader(msbname);
 				string line = null;
 				string line2 = null;
 				// Reads both files line by line in lockstep, one block per line pair, until the
@@ -203,15 +207,19 @@ namespace ServoTools
 			}
 			catch (Exception e)
 			{
-				// Errors are logged and false returned; blocks may then hold only the lines parsed
-				// so far.
+				// Errors are logged, the files closed and false returned; blocks may then hold only
+				// the lines parsed so far.
 				DeviceParamManager.log.error(e.Message);
+				if (lsb != null) lsb.Close();
+				if (msb != null) msb.Close();
 				return false;
 			}
 		}
 
         public void SaveToFile(string filename)
         {
+            StreamWriter lsb = null;
+            StreamWriter msb = null;
             try
             {
                 int dot_index = filename.LastIndexOf('.') + 1;
@@ -219,8 +227,8 @@ namespace ServoTools
                 string lsbname = filename + "x00";
                 string msbname = filename + "x01";
 
-                StreamWriter lsb = new StreamWriter(lsbname);
-                StreamWriter msb = new StreamWriter(msbname);
+                lsb = new StreamWriter(lsbname);
+                msb = new StreamWriter(msbname);
                 dot_index = 0;
                 foreach (HexDataBlock block in blocks)
                 {
@@ -263,10 +271,12 @@ namespace ServoTools
                 lsb.Close();
                 msb.Close();
 		    }
-		    catch (Exception e)
+		    catch
 		    {
-                // Write errors are swallowed; the caller is not told.
-                String dummy = e.Message;
+                // Write errors close the files and go to the caller.
+                if (lsb != null) lsb.Close();
+                if (msb != null) msb.Close();
+                throw;
 		    }
         }
 
@@ -297,9 +307,9 @@ namespace ServoTools
 			ushort size = (ushort)(Convert.ToUInt16(line.Substring(1,2), 16)-6);
 			uint address = Convert.ToUInt32(line.Substring(3,4), 16);
 			ushort mode = Convert.ToUInt16(line.Substring(7,2),16);
+			size >>= 1;
 			HexDataBlock block = new HexDataBlock(size, address);
 			int index = 9;
-			size >>= 1;
 			for (int i = 0; i < size; i++)
 			{
 				ushort value = Convert.ToUInt16(line.Substring(index, 2), 16);
@@ -436,8 +446,11 @@ namespace ServoTools
 			table.Columns.Add(new DataColumn("Address"));
 			int i = 0;
 			int index = 0;
-			// Fixed 32 data columns, D0 to D31.
-			for (i = 0; i < 32; i++)
+			// 32 data columns, D0 to D31, or one for each entry of the longest block.
+			int columns = 32;
+			foreach (HexDataBlock block in blocks)
+				columns = Math.Max(columns, block.size);
+			for (i = 0; i < columns; i++)
 			{
 				table.Columns.Add(new DataColumn("D" + i.ToString()));
 			}
