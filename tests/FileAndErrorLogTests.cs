@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using ObjectUserControl;
@@ -124,6 +125,41 @@ namespace ZalneTro.Tests
 		}
 
 		[Fact]
+		public void DefinitionsEditedInTheGridDescribeTheLog()
+		{
+			DataTable definitions = Ui.Get<DataTable>(Ui.Get<ErrorDefinitions>(LogView, "df"), "errorDefTable");
+			definitions.Select("[Error Code] = 1")[0]["Error Code"] = 9u;
+			definitions.Select("[Error Code] = 2")[0].Delete();
+			definitions.Select("[Error Code] = 3")[0].Delete();
+			DataRowView added = definitions.DefaultView.AddNew();
+			added["Error Code"] = 3u;
+			added["Description"] = "Bus under voltage";
+			added.EndEdit();
+			DownloadLog();
+			Assert.Equal(5, LogTable.Rows.Count);
+			Assert.Equal("", LogTable.Select("[Error Code] = '1'")[0]["Description"]);
+			Assert.Equal("", LogTable.Select("[Error Code] = '2'")[0]["Description"]);
+			Assert.Equal("Bus under voltage", LogTable.Select("[Error Code] = '3'")[0]["Description"]);
+		}
+
+		[Fact]
+		public void SaveLogReportsAFileItCannotWrite()
+		{
+			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 1;
+			List<string> texts = Ui.Dialogs(() => Ui.Click(LogView, "SaveB_Click"), delegate(Form dialog)
+			{
+				foreach (Control c in dialog.Controls)
+					if (c is ComboBox && c.Text == "error-log.xml")
+						c.Text = "/proc/error-log.xml";
+				foreach (Control c in dialog.Controls)
+					if (c is Button && c.Text == "Save")
+						((Button)c).PerformClick();
+			});
+			Assert.Equal(2, texts.Count);
+			Assert.Contains("/proc/error-log.xml", texts[1]);
+		}
+
+		[Fact]
 		public void FormattingTheErrorLogEmptiesIt()
 		{
 			DownloadLog();
@@ -161,6 +197,59 @@ namespace ZalneTro.Tests
 			Assert.Equal(5, LogTable.Rows.Count);
 			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 0;
 			Assert.True(Ui.Pump(() => Object(3).object_value.Equals((short)0x23)));
+		}
+	}
+
+	/// <summary>
+	/// The error definitions (ErrorDefs.xml) the Error Log View describes its rows with.
+	/// </summary>
+	public class ErrorDefinitionsTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "zalnetro-defs-" + Guid.NewGuid().ToString("N"));
+		readonly ErrorDefinitions definitions;
+		readonly DataTable table;
+
+		public ErrorDefinitionsTests()
+		{
+			Ui.Start();
+			Directory.CreateDirectory(dir);
+			definitions = new ErrorDefinitions();
+			table = Ui.Get<DataTable>(definitions, "errorDefTable");
+		}
+
+		public void Dispose()
+		{
+			definitions.Dispose();
+			Directory.Delete(dir, true);
+		}
+
+		List<string> SaveTo(string file)
+		{
+			typeof(ErrorDefinitions).GetField("filename", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(definitions, file);
+			return Ui.Dialogs(() => Ui.Click(definitions, "saveB_Click"));
+		}
+
+		[Fact]
+		public void SaveKeepsARowWithEmptyCellsAndReportsAFileItCannotWrite()
+		{
+			DataRowView added = table.DefaultView.AddNew();
+			added["Error Code"] = 9u;
+			added["Description"] = "Stall";
+			added.EndEdit();
+			Assert.Empty(SaveTo(Path.Combine(dir, "ErrorDefs.xml")));
+			Ui.Click(definitions, "reloadB_Click");
+			Assert.Equal(6, table.Rows.Count);
+			Assert.Equal("Stall", table.Select("[Error Code] = 9")[0]["Description"]);
+
+			Assert.Single(SaveTo(Path.Combine(dir, "missing", "ErrorDefs.xml")));
+		}
+
+		[Fact]
+		public void ACodeAboveTheLargestIsReportedNotAdded()
+		{
+			Ui.Get<TextBox>(definitions, "errorCode").Text = "4294967296";
+			Assert.Single(Ui.Dialogs(() => Ui.Click(definitions, "add_Click")));
+			Assert.Equal(5, table.Rows.Count);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using ServoTools;
@@ -55,6 +56,25 @@ namespace ZalneTro.Tests
 			Assert.Equal(0x3F6020u, second.address);
 			Assert.Equal(8, second.size);
 			Assert.Equal(0, ((HexDataBlock)read.blocks[2]).size);
+		}
+
+		[Fact]
+		public void ASaveThatCannotWriteFailsToTheCaller()
+		{
+			Assert.ThrowsAny<IOException>(() => WriteHexFile(Path.Combine(dir, "missing", "app.x00"), 0x3F6000, 8, 1));
+		}
+
+		[Fact]
+		public void TheReadBufferViewShowsBlocksOfMoreThan32Words()
+		{
+			FlashProgrammer programmer = new FlashProgrammer();
+			Ui.Get<TextBox>(programmer, "rd_size_t").Text = "64";
+			Ui.Click(programmer, "button4_Click");
+			Ui.Click(programmer, "button3_Click");
+			Form view = Application.OpenForms["HEXView"];
+			DataTable table = (DataTable)((DataGrid)view.Controls[0]).DataSource;
+			view.Close();
+			Assert.Equal("0000", table.Rows[0]["D63"]);
 		}
 
 		[Fact]
