@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Communication;
 using ObjectUserControl;
@@ -175,6 +176,55 @@ namespace ZalneTro.Tests
 			string text = Ui.AllText(new DriveInfoDialog(Manager));
 			foreach (string field in new[] { "2.10", "Mar 14 2024", "09:30:00", "ZT-200" })
 				Assert.Contains(field, text);
+		}
+	}
+
+	/// <summary>
+	/// SV_Object and the value row (ObjectValueSettingUC) of the Device Manager list, on their own.
+	/// </summary>
+	public class ObjectValueTests
+	{
+		[Fact]
+		public void ARefusedKeyOrCopyLeavesTheSelectedTextAlone()
+		{
+			SV_Object obj = new SV_Object("F,S16,OffsetPhaseA,FFE7");
+			ObjectUC row = new ObjectUC();
+			row.SetObject(ref obj);
+			using (Form form = new Form())
+			{
+				form.Controls.Add(row);
+				form.Show();
+				ObjectValueSettingUC part = (ObjectValueSettingUC)Ui.Get<System.Collections.ArrayList>(row, "object_part_list")[0];
+				TextBox value = Ui.Get<TextBox>(part, "valueC");
+				foreach (char key in "x\u0003")	// a letter, Ctrl+C
+				{
+					value.Select(2, 1);
+					part.GetType().GetMethod("valueC_KeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(part, new object[] { value, new KeyPressEventArgs(key) });
+					Assert.Equal("-25", value.Text);
+				}
+				Assert.Equal((short)-25, obj.object_value);
+			}
+		}
+
+		[Fact]
+		public void AValueEqualToTheOneHeldIsNoChange()
+		{
+			foreach (string line in new[] { "F,S16,OffsetPhaseA,FFE7", "D,Q24,CurrentKp,999A0059" })
+			{
+				SV_Object obj = new SV_Object(line);
+				obj.status = SV_ObjectStatus.IDLE;	// as Update Changes leaves it before the drive's answer
+				obj.SetValue(line.Split(',')[3]);
+				Assert.Equal(SV_ObjectStatus.IDLE, obj.status);
+			}
+			ObjectValueSettingUC part = new ObjectValueSettingUC("", 15, 0, "S16", (short)-25, null, SV_ObjectStatus.IDLE);
+			part.ObjectValue = (short)-25;
+			Assert.Equal(SV_ObjectStatus.IDLE, part.Modified);
+		}
+
+		[Fact]
+		public void AnIQValueReadInHexKeepsTheBaseOfItsType()
+		{
+			Assert.Equal(1.0, ((Utilities.IQ_Base)SV_Object.QuickConvertToObject("Q15", "00008000", 16)).float_val);
 		}
 	}
 }

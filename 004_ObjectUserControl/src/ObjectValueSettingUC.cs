@@ -208,9 +208,9 @@ namespace ObjectUserControl
             }
             set
             {
-                // This is a reference comparison on object, so a boxed value equal to the current
-                // one still counts as changed.
-                if (value != object_value)
+                // Values are compared by their text, so a boxed value equal to the current one is
+                // not counted as changed.
+                if (object_value == null || value.ToString() != object_value.ToString())
                     this.SetObjectValue(value, SV_ObjectStatus.CHANGED_BY_UNKNOWN);
             }
         }
@@ -320,11 +320,11 @@ namespace ObjectUserControl
 
         private void valueC_KeyPress(object sender, KeyPressEventArgs e)
         {
-             // Replacing the selection first lets the key check see the text the key will be added
-             // to.
-             valueC.SelectedText = ""; // clear selectected text first
+             // The key check sees the text without the selection, which the key will replace; the
+             // text box itself is left as it is until the key is let through.
+             string kept_text = valueC.Text.Remove(valueC.SelectionStart, valueC.SelectionLength);
 
-            if (!SV_Object.CheckInputKeyValidity(this.object_type, this.viewFormatC.Text, e.KeyChar, this.valueC.Text))
+            if (!SV_Object.CheckInputKeyValidity(this.object_type, this.viewFormatC.Text, e.KeyChar, kept_text))
             {
                 // Marking the key handled stops it from reaching the text box.
                 e.Handled = true;

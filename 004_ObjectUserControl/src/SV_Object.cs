@@ -86,10 +86,14 @@ namespace ObjectUserControl
             (status    != SV_ObjectStatus.EDIT_BY_GUI)              &&
             (object_value != _device_object_value))
         {
+          // The values are boxed, so they are compared by their text: only a value that differs
+          // from the one held marks the object as modified by the device.
+          bool changed = (object_value == null || object_value.ToString() != _device_object_value.ToString());
           // Goes through the object_value setter so old_object_value keeps the value the user saw
           // before the device changed it.
           object_value = _device_object_value; // set the value of the Internal Value
-          _status = SV_ObjectStatus.MODIFIED_BY_DEVICE;
+          if (changed)
+            _status = SV_ObjectStatus.MODIFIED_BY_DEVICE;
         }
       }
     }
@@ -346,7 +350,7 @@ namespace ObjectUserControl
 
     
     /// <summary>
-    /// _base is passed both as the parse radix and as the IQ_Base base argument.
+    /// _base is the parse radix; an IQ value takes its fixed-point base from the object type.
     /// </summary>
     public static Object QuickConvertToObject(string object_type, string input_value, short _base)
     {
@@ -372,7 +376,7 @@ namespace ObjectUserControl
         else if (SV_ObjectType.IsIQBase(object_type))
         {
           uint temp = (uint)Convert.ToInt32(input_value, _base);
-          return_value = new IQ_Base(_base, temp);
+          return_value = new IQ_Base(SV_ObjectType.Base_of_IQBase(object_type), temp);
         }
         else
           return_value = input_value;
