@@ -40,9 +40,9 @@ namespace ObjectUserControl
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			ClearAll();
 			if( disposing )
 			{
+				ClearAll();
 				if(components != null)
 				{
 					components.Dispose();

@@ -53,9 +53,9 @@ namespace ObjectUserControl
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			ClearAll();
 			if( disposing )
 			{
+				ClearAll();
 				if ( components != null )
 				{
 					components.Dispose();

@@ -85,7 +85,7 @@ namespace ObjectUserControl
             this.valueC         = new System.Windows.Forms.TextBox();
             this.symbolC        = new System.Windows.Forms.Label();
             this.toolTip        = new System.Windows.Forms.ToolTip(this.components);
-            this.errorProvider  = new System.Windows.Forms.ErrorProvider();
+            this.errorProvider  = new System.Windows.Forms.ErrorProvider(this.components);
             this.panel1.SuspendLayout();
             this.SuspendLayout();
 
