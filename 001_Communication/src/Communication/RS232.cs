@@ -410,6 +410,7 @@ namespace Communication
                     // changed.
                     dialog.changed = false;
                 }
+                dialog.Dispose();
             }
             catch (Exception e)
             {
