@@ -89,13 +89,12 @@ namespace ServoTools
             try
             {
                 timer1.Enabled = false;
-                baudrate_try_index++;
                 if (baudrate_try_index >= baud_rates.Length)
                 {
                     Response(Status.FAILED);
                     return;
                 }
-                int baud = baud_rates[baudrate_try_index];
+                int baud = baud_rates[baudrate_try_index++];
                 if (comm.port_open)
                 {
                     comm.port_open = false;
@@ -147,6 +146,7 @@ namespace ServoTools
                 if (msg.Length > 0 && msg[0] == AUTO_BAUD_LOCK)
                 {
                     Response(Status.LOCKED);
+                    return;
                 }
             }
             timer1.Enabled = enabled;

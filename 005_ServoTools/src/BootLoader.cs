@@ -62,7 +62,9 @@ namespace ServoTools
 			timer1.Interval = 2500;
 			timer1.Enabled = false;
 			timer1.AutoReset = true;
-			// Elapsed is raised on a thread-pool thread, not the UI thread.
+			// Elapsed is raised on a thread-pool thread, not the UI thread. BootLoadStart calls this
+			// again, so an earlier subscription is removed first.
+			timer1.Elapsed -= new System.Timers.ElapsedEventHandler(Timer1TimeOut);
 			timer1.Elapsed += new System.Timers.ElapsedEventHandler(Timer1TimeOut);
 		}
 
@@ -223,9 +225,12 @@ namespace ServoTools
 				SelectFile();
 			}
 			// The mode is changed between the two resets so the next boot uses serial boot mode.
-			usb.ResetDevice(true);
-			usb.ChangeMode(USBControlPanel.BootMode.SCI);
-			usb.ResetDevice();
+			if (usb!=null)
+			{
+				usb.ResetDevice(true);
+				usb.ChangeMode(USBControlPanel.BootMode.SCI);
+				usb.ResetDevice();
+			}
 
 			bl_state = BL_STATE.INIT;
 			BootLoadTick(false);
@@ -240,6 +245,12 @@ namespace ServoTools
 
 		void AutobaudResponse(AutoBaud.Status status)
 		{
+			// A failure comes from AutoBaud's timer thread; it is handled on the control's thread.
+			if (progressStatus1.InvokeRequired)
+			{
+				progressStatus1.BeginInvoke(new AutoBaud.AutobaudResponse_Ptr(AutobaudResponse), new object[] {status});
+				return;
+			}
 			string msg = null;
 			switch (status)
 			{
@@ -314,6 +325,11 @@ namespace ServoTools
 						break;
 
                     case BL_STATE.DUMMY_DATA:
+						if (!correct_response)
+						{
+							Failed("dummy data was not responded back");
+							return;
+						}
                         bl_state = BL_STATE.BLOCK_SEND;
 						this.progressStatus1.status_string = "Bootloading...";
                         data.StartRead();
@@ -322,6 +338,11 @@ namespace ServoTools
                         break;
 
                     case BL_STATE.BLOCK_SEND:
+						if (!correct_response)
+						{
+							Failed("start address or block was not responded back");
+							return;
+						}
 			            HexDataBlock block = data.NextBlock();
                         // Fraction of blocks taken so far, e.g. 3 of 12 gives 0.25.
                         this.progressStatus1.progress = (double)data.read_index / (double)data.blocks.Count;
@@ -419,6 +440,12 @@ namespace ServoTools
 
 		void Timer1TimeOut(object sender, System.Timers.ElapsedEventArgs e)
 		{
+			// Handled on the control's thread, as the comm events are.
+			if (progressStatus1.InvokeRequired)
+			{
+				progressStatus1.BeginInvoke(new System.Timers.ElapsedEventHandler(Timer1TimeOut), new object[] {sender, e});
+				return;
+			}
 			// Elapsed can still be delivered after the timer is disabled, so check the flag again.
 			if (!timer1.Enabled)
 				return;

@@ -802,6 +802,12 @@ namespace ServoTools
 		{
 			pkt.PKT_Init(port);
 		}
+		// A failed init leaves the port closed, as does a port that could not be opened.
+		if (!port.port_open)
+		{
+			FailedOperations("Can not open the port:" + this.port.PortName() + "\r\nPort might be in use by another program");
+			return;
+		}
 
 		ping_retries ++;
 		string msg = "";
@@ -872,6 +878,12 @@ namespace ServoTools
 	/// </summary>
 	private void ResponseHandler(PacketController.PKT_RESPONSE_STATUS pk_status, UInt16[] response)
 	{
+		// A time out comes from the packet timer's thread; it is handled on the control's thread.
+		if (this.InvokeRequired)
+		{
+			this.BeginInvoke(new PacketController.PKT_ResponseHandler_Ptr(this.ResponseHandler), new object[] {pk_status, response});
+			return;
+		}
 		string err_msg = "";
 		ResetTimer();
 
@@ -1074,6 +1086,12 @@ namespace ServoTools
 	/// </summary>
 	private void AutobaudResponse(AutoBaud.Status status)
 	{
+		// A failure comes from AutoBaud's timer thread; it is handled on the control's thread.
+		if (this.InvokeRequired)
+		{
+			this.BeginInvoke(new AutoBaud.AutobaudResponse_Ptr(this.AutobaudResponse), new object[] {status});
+			return;
+		}
 		string err_msg = null;
 		switch (status)
 		{

@@ -328,6 +328,7 @@ namespace ServoTools
 
 								if ( ValidHeader( response, MSG_TARGET, incoming_seqnum, PACKET_AVAILABLE ) )
 								{
+									status = PKT_STATUS.IDLE;
 									response_status = PKT_RESPONSE_STATUS.RESPONSE;
 									// Only valid packets are acknowledged; SendMessage also clears
 									// the receive buffer, so any data after this packet is lost.
