@@ -180,6 +180,7 @@ namespace ServoTools
 				if ( key != null )
 				{
 					autoPort = ( string ) key.GetValue( "PortName" );
+					key.Close();
 
 					new CP210xTools.CP210x( autoPort ); // We don't alter the com port here
 					/// Go ahead and auto select the first port
@@ -195,9 +196,9 @@ namespace ServoTools
 				}
 				else
 				{
-					// The dialog result is not used; the detected port is returned whatever the
-					// user chooses.
-					MessageBox.Show( "Found the USB port installed on " + autoPort + "\r\nUse this port?", "", MessageBoxButtons.YesNoCancel );
+					// Only Yes returns the detected port; No or Cancel returns null.
+					if ( MessageBox.Show( "Found the USB port installed on " + autoPort + "\r\nUse this port?", "", MessageBoxButtons.YesNoCancel ) != DialogResult.Yes )
+						autoPort = null;
 				}
 			}
 
