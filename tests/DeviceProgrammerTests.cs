@@ -283,20 +283,5 @@ namespace ZalneTro.Tests
 			Assert.True(Ui.Pump(() => manager.IsConnected()));
 			manager.Disconnect();
 		}
-
-		[Fact]
-		public void AutoDetectAnsweredNoReturnsNoPort()
-		{
-			Ui.Start();
-			string port = "";
-			List<string> dialogs = Ui.Dialogs(() => port = USBControlPanel.AutoDetectPorts(true, true), delegate(Form dialog)
-			{
-				foreach (Control c in dialog.Controls)
-					if (c is Button && c.Text.Contains("No"))
-						((Button)c).PerformClick();
-			});
-			Assert.Contains(dialogs, d => d.Contains("Found the USB port installed on COM4"));
-			Assert.Null(port);
-		}
 	}
 }

@@ -33,12 +33,24 @@ namespace ZalneTro.Tests
 			{
 				using (VirtualDrive drive = new VirtualDrive(port: "COM7"))
 				{
-					List<string> dialogs = Ui.Dialogs(() => Ui.Click(form, "menuItem14_Click"));
+					List<string> dialogs = Ui.Dialogs(() => Ui.Click(form, "menuItem14_Click"), Answer("No"));
 					Assert.Contains("Found the USB port installed on COM7", dialogs[0]);
+					Assert.Equal("COM4,115200,n,8,1", Ui.Get<CommInterface>(form, "comm").Settings);
+					Ui.Dialogs(() => Ui.Click(form, "menuItem14_Click"), Answer("Yes"));
 					Assert.Equal("COM7,115200,n,8,1", Ui.Get<CommInterface>(form, "comm").Settings);
 				}
 				Assert.Contains("No device could be auto detected.", Ui.Dialogs(() => Ui.Click(form, "menuItem14_Click"))[0]);
 			}
+		}
+
+		static Action<Form> Answer(string button)
+		{
+			return delegate(Form dialog)
+			{
+				foreach (Control c in dialog.Controls)
+					if (c is Button && c.Text.Contains(button))
+						((Button)c).PerformClick();
+			};
 		}
 
 		static bool SetPort(RS232 comm, string port, string speed, string button)
