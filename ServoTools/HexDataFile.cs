@@ -255,12 +255,12 @@ namespace ServoTools
                     // Checksum is the sum of the digit values of the length and type characters
                     // plus every character after the checksum field, kept to 8 bits, matching the
                     // check in ParseTektronixHex.
-                    checksum += TektronicValue(s[1]) + TektronicValue(s[2]) + TektronicValue(s[3]);
+                    checksum += TektronixValue(s[1]) + TektronixValue(s[2]) + TektronixValue(s[3]);
                     int checksum1 = checksum;
                     for (int i = 6; i < lsbstring.Length; i++)
                     {
-                        checksum += TektronicValue(lsbstring[i]);
-                        checksum1 += TektronicValue(msbstring[i]);
+                        checksum += TektronixValue(lsbstring[i]);
+                        checksum1 += TektronixValue(msbstring[i]);
                     }
                     lsbstring = lsbstring.Replace("**", String.Format("{0:X2}", (checksum & 0xFF)));
                     msbstring = msbstring.Replace("**", String.Format("{0:X2}", (checksum1 & 0xFF)));
@@ -323,7 +323,7 @@ namespace ServoTools
         /// Tektronix character values: digits 0-9, uppercase from 10, lowercase from 40, the four
         /// symbols 54-57, anything else 0.
         /// </summary>
-        public static int TektronicValue(char ch)
+        public static int TektronixValue(char ch)
         {
             if (Char.IsDigit(ch))
                 return ch - '0';
@@ -368,9 +368,9 @@ namespace ServoTools
 			int address_format = Convert.ToUInt16(line.Substring(4,2),16);
             int checksum = 0;
             for (int i = 1; i <= 3; i++)
-                checksum += TektronicValue(line[i]);
+                checksum += TektronixValue(line[i]);
             for (int i = 6; i < line.Length; i ++)
-                checksum += TektronicValue(line[i]);
+                checksum += TektronixValue(line[i]);
             // Sum of the length, type and all characters after the checksum field, mod 256.
             checksum%=256;
             if (address_format != checksum)
