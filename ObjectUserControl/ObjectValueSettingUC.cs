@@ -272,7 +272,7 @@ namespace ObjectUserControl
                                 if (dvalue > Utilities.IQ_Base.MaxValue(basebit) || dvalue < Utilities.IQ_Base.MinValue(basebit))
                                     isinvalid = true;
                                 else
-                                    newval = Utilities.IQ_Base.CovertFromDouble(basebit, dvalue);
+                                    newval = Utilities.IQ_Base.ConvertFromDouble(basebit, dvalue);
                             }
                             else
                             {

@@ -73,51 +73,51 @@ namespace ObjectUserControl
 			return list;
 		}
 
-		public static string ToFormatString(SV_ObjectFormat.FromatEnum format)
+		public static string ToFormatString(SV_ObjectFormat.FormatEnum format)
 		{
 			switch (format)
 			{
-					case SV_ObjectFormat.FromatEnum._IQBASE_:
+					case SV_ObjectFormat.FormatEnum._IQBASE_:
 					return SV_ObjectFormat.IQBASE;
-					case SV_ObjectFormat.FromatEnum._FLOAT32_:
+					case SV_ObjectFormat.FormatEnum._FLOAT32_:
 					return SV_ObjectFormat.FLOAT32;
-					case SV_ObjectFormat.FromatEnum._DECIMAL_:
+					case SV_ObjectFormat.FormatEnum._DECIMAL_:
 					return SV_ObjectFormat.DECIMAL;
-					case SV_ObjectFormat.FromatEnum._HEX_:
+					case SV_ObjectFormat.FormatEnum._HEX_:
 					return SV_ObjectFormat.HEX;
-					case SV_ObjectFormat.FromatEnum._STRING_:
+					case SV_ObjectFormat.FormatEnum._STRING_:
 					return SV_ObjectFormat.STRING;
 					default:
 					return SV_ObjectFormat.UNKNOWN;
 			}
 		}
 
-		public static SV_ObjectFormat.FromatEnum ToFromatEnum(string format)
+		public static SV_ObjectFormat.FormatEnum ToFormatEnum(string format)
 		{
 			// Matching is exact and case-sensitive, so "hex" and "Float" map to _UNKNOWN_.
 			if (format == SV_ObjectFormat.IQBASE)
 			{
-				return SV_ObjectFormat.FromatEnum._IQBASE_;
+				return SV_ObjectFormat.FormatEnum._IQBASE_;
 			}
 			else if (format == SV_ObjectFormat.FLOAT32)
 			{
-				return SV_ObjectFormat.FromatEnum._FLOAT32_;
+				return SV_ObjectFormat.FormatEnum._FLOAT32_;
 			}
 			else if (format == SV_ObjectFormat.DECIMAL)
 			{
-				return SV_ObjectFormat.FromatEnum._DECIMAL_;
+				return SV_ObjectFormat.FormatEnum._DECIMAL_;
 			}
 			else if (format == SV_ObjectFormat.HEX)
 			{
-				return SV_ObjectFormat.FromatEnum._HEX_;
+				return SV_ObjectFormat.FormatEnum._HEX_;
 			}
 			else if (format == SV_ObjectFormat.STRING)
 			{
-				return SV_ObjectFormat.FromatEnum._STRING_;
+				return SV_ObjectFormat.FormatEnum._STRING_;
 			}
 			else
 			{
-				return SV_ObjectFormat.FromatEnum._UNKNOWN_;
+				return SV_ObjectFormat.FormatEnum._UNKNOWN_;
 			}
 		}
 
@@ -125,7 +125,7 @@ namespace ObjectUserControl
 		/// Each value is fixed explicitly, which keeps its number stable even if members are
 		/// reordered.
 		/// </summary>
-		public enum FromatEnum 
+		public enum FormatEnum 
 		{
 			_HEX_ = 0,
 			_DECIMAL_ = 1,

@@ -244,7 +244,7 @@ namespace ServoTools
 			return page != null && object_num >= page.start_object_num && object_num <= page.end_object_num;
 		}
 
-		public void RemoveAllObjectsInPgae(string page_name)
+		public void RemoveAllObjectsInPage(string page_name)
 		{
 			SV_Page page = FindPage(page_name);
 			if (page == null)

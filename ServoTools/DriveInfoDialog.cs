@@ -15,7 +15,7 @@ namespace ServoTools
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.Label timeOfCompileT;
 		private System.Windows.Forms.Label label4;
-		private System.Windows.Forms.Label dateOfComplieT;
+		private System.Windows.Forms.Label dateOfCompileT;
 		private System.Windows.Forms.Label label7;
 		private System.Windows.Forms.Label versionT;
 		private System.Windows.Forms.Label label9;
@@ -62,7 +62,7 @@ namespace ServoTools
 			this.label3 = new System.Windows.Forms.Label();
 			this.timeOfCompileT = new System.Windows.Forms.Label();
 			this.label4 = new System.Windows.Forms.Label();
-			this.dateOfComplieT = new System.Windows.Forms.Label();
+			this.dateOfCompileT = new System.Windows.Forms.Label();
 			this.label7 = new System.Windows.Forms.Label();
 			this.versionT = new System.Windows.Forms.Label();
 			this.label9 = new System.Windows.Forms.Label();
@@ -112,15 +112,15 @@ namespace ServoTools
 			this.label4.TabIndex = 11;
 			this.label4.Text = "Compilation time:";
 			// 
-			// dateOfComplieT
+			// dateOfCompileT
 			// 
-			this.dateOfComplieT.AutoSize = true;
-			this.dateOfComplieT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(3)), ((System.Byte)(0)));
-			this.dateOfComplieT.Location = new System.Drawing.Point(160, 104);
-			this.dateOfComplieT.Name = "dateOfComplieT";
-			this.dateOfComplieT.Size = new System.Drawing.Size(10, 18);
-			this.dateOfComplieT.TabIndex = 10;
-			this.dateOfComplieT.Text = "-";
+			this.dateOfCompileT.AutoSize = true;
+			this.dateOfCompileT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(3)), ((System.Byte)(0)));
+			this.dateOfCompileT.Location = new System.Drawing.Point(160, 104);
+			this.dateOfCompileT.Name = "dateOfCompileT";
+			this.dateOfCompileT.Size = new System.Drawing.Size(10, 18);
+			this.dateOfCompileT.TabIndex = 10;
+			this.dateOfCompileT.Text = "-";
 			// 
 			// label7
 			// 
@@ -154,7 +154,7 @@ namespace ServoTools
 			this.ClientSize = new System.Drawing.Size(496, 215);
 			this.Controls.Add(this.timeOfCompileT);
 			this.Controls.Add(this.label4);
-			this.Controls.Add(this.dateOfComplieT);
+			this.Controls.Add(this.dateOfCompileT);
 			this.Controls.Add(this.label7);
 			this.Controls.Add(this.versionT);
 			this.Controls.Add(this.label9);
@@ -192,7 +192,7 @@ namespace ServoTools
 				}
 				if(tmp.Length>1)
 				{
-					dateOfComplieT.Text = tmp[1];	
+					dateOfCompileT.Text = tmp[1];	
 				}
 				if(tmp.Length>2)
 				{

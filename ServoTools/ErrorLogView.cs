@@ -32,7 +32,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 	private System.Windows.Forms.Button SaveB;
 	private System.Windows.Forms.ContextMenu formatMenu;
 	private System.Windows.Forms.MenuItem eraseAllB;
-	private System.Windows.Forms.MenuItem earseLogOnlyB;
+	private System.Windows.Forms.MenuItem eraseLogOnlyB;
 	private System.Windows.Forms.MenuItem eraseConstantOnlyB;
 	private System.Data.DataView dataView1;
 	private System.Windows.Forms.ContextMenu downloadmenu;
@@ -95,7 +95,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 	    this.SaveB = new System.Windows.Forms.Button();
 	    this.formatB = new System.Windows.Forms.Button();
 	    this.formatMenu = new System.Windows.Forms.ContextMenu();
-	    this.earseLogOnlyB = new System.Windows.Forms.MenuItem();
+	    this.eraseLogOnlyB = new System.Windows.Forms.MenuItem();
 	    this.eraseConstantOnlyB = new System.Windows.Forms.MenuItem();
 	    this.eraseAllB = new System.Windows.Forms.MenuItem();
 	    this.defineErrors = new System.Windows.Forms.Button();
@@ -251,15 +251,15 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 	    // formatMenu
 	    // 
 	    this.formatMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-	                                                                                this.earseLogOnlyB,
+	                                                                                this.eraseLogOnlyB,
 	                                                                                this.eraseConstantOnlyB,
 	                                                                                this.eraseAllB});
 	    // 
-	    // earseLogOnlyB
+	    // eraseLogOnlyB
 	    // 
-	    this.earseLogOnlyB.Index = 0;
-	    this.earseLogOnlyB.Text = "&Error Log Only";
-	    this.earseLogOnlyB.Click += new System.EventHandler(this.earseLogOnlyB_Click);
+	    this.eraseLogOnlyB.Index = 0;
+	    this.eraseLogOnlyB.Text = "&Error Log Only";
+	    this.eraseLogOnlyB.Click += new System.EventHandler(this.eraseLogOnlyB_Click);
 	    // 
 	    // eraseConstantOnlyB
 	    // 
@@ -515,7 +515,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 		}
 	}
 
-	private void earseLogOnlyB_Click(object sender, System.EventArgs e)
+	private void eraseLogOnlyB_Click(object sender, System.EventArgs e)
 	{
 		// These are the address ranges handed to the manager for each erase: the log from 0x3000
 		// up, and the parameters from 0 to 0x2010.

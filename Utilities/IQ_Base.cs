@@ -44,16 +44,16 @@ namespace Utilities
 			// Rounded to 9 decimal places, so steps finer than that are lost, such as the 2^-30
 			// step at base 30.
 			get { return Math.Round(Convert.ToDouble(_hex)/ Math.Pow( 2, this._base ),9); }
-			set { CovertFromDouble(value);}
+			set { ConvertFromDouble(value);}
 			}
 
-		public void CovertFromDouble( double x )
+		public void ConvertFromDouble( double x )
 			{ _hex = Convert.ToInt32(x * Math.Pow( 2, this._base )); }
 
-		public static IQ_Base CovertFromDouble( short _base, double x )
+		public static IQ_Base ConvertFromDouble( short _base, double x )
 			{ 
 			IQ_Base reVal = new IQ_Base(_base);
-			reVal.CovertFromDouble(x);
+			reVal.ConvertFromDouble(x);
 			return reVal;
 			}
 

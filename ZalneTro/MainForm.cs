@@ -1086,7 +1086,7 @@ namespace ZalneTro
 		{
 			// Cached objects are removed, so the page is fetched from the device instead of being
 			// reused.
-			sv_dpm.RemoveAllObjectsInPgae(current_page);
+			sv_dpm.RemoveAllObjectsInPage(current_page);
 			ReloadTheWholePage();
 		}
 

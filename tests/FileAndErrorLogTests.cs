@@ -163,7 +163,7 @@ namespace ZalneTro.Tests
 		public void FormattingTheErrorLogEmptiesIt()
 		{
 			DownloadLog();
-			Ui.Click(LogView, "earseLogOnlyB_Click");
+			Ui.Click(LogView, "eraseLogOnlyB_Click");
 			Assert.True(Ui.Pump(() => drive.Printout.Contains("ERASE_EEPROM 3000,FFFF") && !LogView.Downloading && LogTable.Rows.Count == 0));
 		}
 
@@ -174,7 +174,7 @@ namespace ZalneTro.Tests
 			drive.StopDrive();
 			Ui.Dialogs(delegate
 			{
-				Ui.Click(LogView, "earseLogOnlyB_Click");
+				Ui.Click(LogView, "eraseLogOnlyB_Click");
 				Assert.True(LogView.Downloading);
 				Assert.True(Ui.Pump(() => Status("comm_status_BP") == "Disconnected", 20000));
 			});
