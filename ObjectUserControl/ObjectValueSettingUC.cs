@@ -103,7 +103,7 @@ namespace ObjectUserControl
             this.viewFormatC.Name = "viewFormatC";
             this.viewFormatC.Size = new System.Drawing.Size(90, 24);
             this.viewFormatC.TabIndex = 2;
-            this.viewFormatC.SelectedIndexChanged += new System.EventHandler(this.unitC_SelectedIndexChanged);
+            this.viewFormatC.SelectedIndexChanged += new System.EventHandler(this.viewFormatC_SelectedIndexChanged);
  
             this.valueC.Location = new System.Drawing.Point(65, 1);
             this.valueC.Name = "valueC";
@@ -183,8 +183,8 @@ namespace ObjectUserControl
                 }
             }
         }
-        #region  unitC and view format
-        private void unitC_SelectedIndexChanged(object sender, System.EventArgs e)
+        #region  view format
+        private void viewFormatC_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             UpdateObjectTextView();
         }

@@ -198,7 +198,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 	    this.downloadButton.Size = new System.Drawing.Size(96, 24);
 	    this.downloadButton.TabIndex = 2;
 	    this.downloadButton.Text = "Download Log";
-	    this.downloadButton.Click += new System.EventHandler(this.button1_Click);
+	    this.downloadButton.Click += new System.EventHandler(this.downloadButton_Click);
 	    // 
 	    // dataSet1
 	    // 
@@ -319,7 +319,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 		}
 	}
 
-	private void button1_Click(object sender, System.EventArgs e)
+	private void downloadButton_Click(object sender, System.EventArgs e)
 	{	
 		RedownloadAll();
 	}

@@ -352,14 +352,14 @@ namespace ZalneTro
 			this.driveInfoB.Index = 0;
 			this.driveInfoB.Shortcut = System.Windows.Forms.Shortcut.CtrlI;
 			this.driveInfoB.Text = "Drive &Info";
-			this.driveInfoB.Click += new System.EventHandler(this.menuItem13_Click);
+			this.driveInfoB.Click += new System.EventHandler(this.driveInfoB_Click);
 			// 
 			// deviceProgrammerB
 			// 
 			this.deviceProgrammerB.Index = 1;
 			this.deviceProgrammerB.Shortcut = System.Windows.Forms.Shortcut.CtrlShiftF5;
 			this.deviceProgrammerB.Text = "Device &Programmer";
-			this.deviceProgrammerB.Click += new System.EventHandler(this.menuItem18_Click);
+			this.deviceProgrammerB.Click += new System.EventHandler(this.deviceProgrammerB_Click);
 			// 
 			// menuItem7
 			// 
@@ -1230,7 +1230,7 @@ namespace ZalneTro
 				sv_dpm.LoadFromFile();
 		}
 
-		private void menuItem13_Click(object sender, System.EventArgs e)
+		private void driveInfoB_Click(object sender, System.EventArgs e)
 		{
 			ServoTools.DriveInfoDialog dlg = new ServoTools.DriveInfoDialog(sv_dpm);
 			dlg.ShowDialog();
@@ -1305,7 +1305,7 @@ namespace ZalneTro
 			dlg.ShowDialog();
 		}
 
-		private void menuItem18_Click(object sender, System.EventArgs e)
+		private void deviceProgrammerB_Click(object sender, System.EventArgs e)
 		{
 			try
 			{

@@ -103,7 +103,7 @@ namespace ZalneTro.Tests
 		void DownloadLog()
 		{
 			Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 1;
-			Ui.Click(LogView, "button1_Click");
+			Ui.Click(LogView, "downloadButton_Click");
 			Assert.True(LogView.Downloading);
 			Assert.True(Ui.Pump(() => !LogView.Downloading));
 		}
