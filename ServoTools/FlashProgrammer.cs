@@ -1043,10 +1043,10 @@ namespace ServoTools
 		this.progressStatus1.AddTriggerStatus(BootLoader.BL_STATE.FAILED, new ProgressStatusChange_Ptr(this.BootLoadFinished));
 		bootload.usb = new USBControlPanel();
 
-		string COM1 = port.Settings;
-		COM1 = COM1.Substring(0, COM1.IndexOf(','));
+		string port_name = port.Settings;
+		port_name = port_name.Substring(0, port_name.IndexOf(','));
 
-		bootload.usb.Port = COM1;
+		bootload.usb.Port = port_name;
 		//if comm port is already open, close it now , release the port
 		if (port.port_open)
 			port.port_open = false;
@@ -1144,9 +1144,9 @@ namespace ServoTools
 
 		USBControlPanel usb = new USBControlPanel();
 
-		string COM1 = port.Settings;
-		COM1 = COM1.Substring(0, COM1.IndexOf(','));
-		usb.Port = COM1;
+		string port_name = port.Settings;
+		port_name = port_name.Substring(0, port_name.IndexOf(','));
+		usb.Port = port_name;
 
 		usb.ResetDevice(true);
 		usb.ChangeMode(USBControlPanel.BootMode.FLASH);

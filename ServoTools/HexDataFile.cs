@@ -365,7 +365,7 @@ namespace ServoTools
 			ushort mode = Convert.ToUInt16(line.Substring(3,1),16);
 
 			// This two-digit field is the record checksum, compared below.
-			int address_format = Convert.ToUInt16(line.Substring(4,2),16);
+			int record_checksum = Convert.ToUInt16(line.Substring(4,2),16);
             int checksum = 0;
             for (int i = 1; i <= 3; i++)
                 checksum += TektronixValue(line[i]);
@@ -373,7 +373,7 @@ namespace ServoTools
                 checksum += TektronixValue(line[i]);
             // Sum of the length, type and all characters after the checksum field, mod 256.
             checksum%=256;
-            if (address_format != checksum)
+            if (record_checksum != checksum)
                 throw new Exception("Wrong Check Sum");
             // 0 in this digit means a 16-digit address.
             ushort addstrlen = Convert.ToUInt16(line.Substring(6, 1), 16);

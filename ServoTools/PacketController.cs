@@ -315,8 +315,6 @@ namespace ServoTools
 							}
 							else if ( response_buf.Length >= pkt_len )
 							{
-								// The SOH of the acknowledgement sent back is MSG_ACK.
-								ushort send_seqnum = MSG_ACK;
 								ushort incoming_seqnum = 0;
 
 								// Slice and dice
@@ -332,7 +330,7 @@ namespace ServoTools
 									response_status = PKT_RESPONSE_STATUS.RESPONSE;
 									// Only valid packets are acknowledged; SendMessage also clears
 									// the receive buffer, so any data after this packet is lost.
-									SendMessage( "", MSG_TARGET, MSG_HOST, incoming_seqnum, send_seqnum );
+									SendMessage( "", MSG_TARGET, MSG_HOST, incoming_seqnum, MSG_ACK );
 								}
 
 								// Slice and dice
