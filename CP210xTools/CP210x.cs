@@ -375,7 +375,7 @@ namespace CP210xTools
                 // into 0 and so gives an empty string.
                 for (i = 0; i < CP210x_MAX_DEVICE_STRLEN; i++)
                 {
-                    if (str[i] == (byte)(0x0))
+                    if (str[i] == 0)
                         break;
                 }
                 s = ConvertToString(str, (byte)i);

@@ -82,7 +82,7 @@ namespace Communication
             /**
              * setup the timeout timer
              */
-            msg_timer = new System.Timers.Timer((int)MESSAGE_TIMER_TICK_INTERVAL);
+            msg_timer = new System.Timers.Timer(MESSAGE_TIMER_TICK_INTERVAL);
             // The timer ticks every 100 ms; all message timeouts are counted in these ticks.
             msg_timer.AutoReset = true;
             msg_timer.Elapsed += new System.Timers.ElapsedEventHandler(this.MsgTimer);

@@ -152,11 +152,11 @@ namespace Communication
         {
             if (_rs232.PortOpen)
                 _rs232.PortOpen = false;
-            _rs232.RThreshold = (short)1;
+            _rs232.RThreshold = 1;
             _rs232.DTREnable = true;
             _rs232.Handshaking = HandshakeConstants.comNone;
             _rs232.InputMode = InputModeConstants.comInputModeBinary;
-            _rs232.InputLen = (short)1;
+            _rs232.InputLen = 1;
             _rs232.NullDiscard = false;
         }
 
@@ -397,7 +397,7 @@ namespace Communication
                     value = dialog.speedCB.Text + "," + dialog.parityCB.Text[0] + "," + dialog.databitCB.Text + "," + dialog.stopBitCB.Text;
 
                     _rs232.Settings = value;
-                    _rs232.RThreshold = (short)1;
+                    _rs232.RThreshold = 1;
                     _rs232.Handshaking = HandshakeConstants.comNone;
                     _rs232.DTREnable = true;
                     _rs232.InputMode = InputModeConstants.comInputModeBinary;

@@ -158,16 +158,14 @@ namespace ObjectUserControl
             device_object_value = (int)Convert.ToUInt32(Utils.HexSwap(input_value), 16);
         else
           if (object_type == "U32")
-            device_object_value = (UInt32)Convert.ToUInt32(Utils.HexSwap(input_value), 16);
+            device_object_value = Convert.ToUInt32(Utils.HexSwap(input_value), 16);
         else
           if (object_type == "F32")
-            device_object_value = (UInt32)Convert.ToUInt32(Utils.HexSwap(input_value), 16);
+            device_object_value = Convert.ToUInt32(Utils.HexSwap(input_value), 16);
           
         else if (SV_ObjectType.IsIQBase(object_type)) 
         {
-          short temp = 0;
-          temp = SV_ObjectType.Base_of_IQBase(object_type);
-          device_object_value = new IQ_Base(temp, Convert.ToUInt32(Utils.HexSwap(input_value), 16));
+          device_object_value = new IQ_Base(SV_ObjectType.Base_of_IQBase(object_type), Convert.ToUInt32(Utils.HexSwap(input_value), 16));
         }
         else 
           if (object_type == "STRING")
@@ -282,7 +280,7 @@ namespace ObjectUserControl
 
         // object_value holds the raw bits, and they are reinterpreted as a float; whole numbers
         // such as 2.0 show one decimal place, others show four.
-        uint x = (uint)Convert.ToUInt32(object_value);
+        uint x = Convert.ToUInt32(object_value);
         byte[] bytes = BitConverter.GetBytes(x);
         float temp = BitConverter.ToSingle(bytes, 0);
         float temp1 = temp - (int)temp;

@@ -430,10 +430,9 @@ namespace ServoTools
                 foreach (System.Data.DataRow row in this.errorDefTable.Rows)
                 {
                     tw.WriteStartElement("Error");
-                    object tmp = row["Error Code"];
                     // Written in decimal, matching Convert.ToUInt32 on reload. A cell left empty
                     // in the grid is written as "" (an empty Code reads back as 0).
-                    tw.WriteAttributeString("Code", tmp.ToString());
+                    tw.WriteAttributeString("Code", row["Error Code"].ToString());
                     tw.WriteAttributeString("Type", row["Data Type"].ToString());
                     tw.WriteAttributeString("View", row["Data View"].ToString());
                     tw.WriteString(row["Description"].ToString());

@@ -1414,7 +1414,7 @@ namespace ServoTools
 				case OperationState.ERASE:
 					// Gives a rising bar during erase, since the device sends no progress of its
 					// own. The bar fills over 100 ticks (50 s) and then wraps back to 0.
-					double prog_val = (double)(timout_counter) / 100.0;
+					double prog_val = timout_counter / 100.0;
 					if (prog_val > 1)
 						prog_val = 0;
 					progressStatus1.progress = prog_val;

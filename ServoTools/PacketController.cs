@@ -252,7 +252,7 @@ namespace ServoTools
 							PKT_RESPONSE_STATUS transmit_response = PKT_RESPONSE_STATUS.NAK;
 							// The length field counts the header as well, so a value below 8
 							// cannot be a valid packet and the whole buffer is discarded.
-							int pkt_len = ( response_buf[MSG_HDR_CNTH] * ( int ) 256 ) + response_buf[MSG_HDR_CNTL];
+							int pkt_len = ( response_buf[MSG_HDR_CNTH] * 256 ) + response_buf[MSG_HDR_CNTL];
 							if ( pkt_len < MSG_HEADER_SIZE )
 							{
 								// Malformed length - discard the buffer
@@ -300,7 +300,7 @@ namespace ServoTools
 						if ( response_buf.Length >= MSG_HEADER_SIZE )
 						{
 							PKT_RESPONSE_STATUS response_status = PKT_RESPONSE_STATUS.FAILED;
-							int pkt_len = ( response_buf[MSG_HDR_CNTH] * ( int ) 256 ) + response_buf[MSG_HDR_CNTL];
+							int pkt_len = ( response_buf[MSG_HDR_CNTH] * 256 ) + response_buf[MSG_HDR_CNTL];
 							if ( pkt_len < MSG_HEADER_SIZE )
 							{
 								// Malformed length - discard the buffer
