@@ -79,7 +79,7 @@ namespace ServoTools
 			// modelNumT
 			// 
 			this.modelNumT.AutoSize = true;
-			this.modelNumT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(3)), ((System.Byte)(0)));
+			this.modelNumT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.modelNumT.Location = new System.Drawing.Point(160, 32);
 			this.modelNumT.Name = "modelNumT";
 			this.modelNumT.Size = new System.Drawing.Size(10, 18);
@@ -97,7 +97,7 @@ namespace ServoTools
 			// timeOfCompileT
 			// 
 			this.timeOfCompileT.AutoSize = true;
-			this.timeOfCompileT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(3)), ((System.Byte)(0)));
+			this.timeOfCompileT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.timeOfCompileT.Location = new System.Drawing.Point(160, 128);
 			this.timeOfCompileT.Name = "timeOfCompileT";
 			this.timeOfCompileT.Size = new System.Drawing.Size(10, 18);
@@ -115,7 +115,7 @@ namespace ServoTools
 			// dateOfCompileT
 			// 
 			this.dateOfCompileT.AutoSize = true;
-			this.dateOfCompileT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(3)), ((System.Byte)(0)));
+			this.dateOfCompileT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.dateOfCompileT.Location = new System.Drawing.Point(160, 104);
 			this.dateOfCompileT.Name = "dateOfCompileT";
 			this.dateOfCompileT.Size = new System.Drawing.Size(10, 18);
@@ -133,7 +133,7 @@ namespace ServoTools
 			// versionT
 			// 
 			this.versionT.AutoSize = true;
-			this.versionT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(3)), ((System.Byte)(0)));
+			this.versionT.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.versionT.Location = new System.Drawing.Point(160, 80);
 			this.versionT.Name = "versionT";
 			this.versionT.Size = new System.Drawing.Size(10, 18);

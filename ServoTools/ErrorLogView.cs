@@ -362,7 +362,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 				if(reverse >= -1)
 				{
 					max_detected_index = cur_download_index;
-					download_index = 1279;
+					download_index = log_size - 1;
 				}
 			}
 			else
@@ -431,7 +431,7 @@ public class ErrorLogView : System.Windows.Forms.UserControl
 			download_index++;
 		}
 		// This advances by 1/1280 per request, so 1280 requests add up to 1.0.
-		download_counter += (double)1 / 1280;
+		download_counter += 1.0 / log_size;
 		if(cur_download_index == max_detected_index && reverse == -1)
 			return -10;
 		if(download_index >= log_size || download_index <= 0)

@@ -192,8 +192,8 @@ namespace ServoTools
 				eraseSectorListBox.Items.Add(sector.ToString());
 			}
 
-			// 1023 checks all 10 sectors; 7 checks Erase, Program and Verify but not Read.
-			SetEraseSectors(1023);
+			// All 10 sectors are checked; 7 checks Erase, Program and Verify but not Read.
+			SetEraseSectors((UInt16)PrgExtraOptions.EraseOption1.ALL_10_SECTORS);
 			SetOperationSetting(7);
 			AutoSelectFlashSectors = true;
 			pkt = new PacketController();
@@ -1203,20 +1203,17 @@ namespace ServoTools
 		{
 			UInt16 value = 0;
 			UInt16 mask = 1;
-			UInt16 count = 0;
 			foreach (FlashSector sector in flash_sectors)
 			{
-				count = 0;
 				foreach(HexDataBlock block in write_data.blocks)
 				{
-					count++;
 					if(block.size > 0 && sector.Overlap(block.address, block.address + block.size - 1))
 					{
 						value |= mask;
 						break;
 					}
 				}
-				if(value == 1023)
+				if(value == (UInt16)PrgExtraOptions.EraseOption1.ALL_10_SECTORS)
 					break;
 				mask <<= 1;
 			}
@@ -1448,7 +1445,7 @@ namespace ServoTools
 
 	private void menuItem1_Click(object sender, System.EventArgs e)
 	{
-		SetEraseSectors(1023);
+		SetEraseSectors((UInt16)PrgExtraOptions.EraseOption1.ALL_10_SECTORS);
 	}
 
 	private void menuItem2_Click(object sender, System.EventArgs e)
