@@ -153,7 +153,7 @@ namespace Communication
 						case CommandType.PING:
 						case CommandType.SEND_INDEX:
 						case CommandType.SAVE_CHANGES:
-						case CommandType.DOWNLOAD_ERROR_LOG: //191108:
+						case CommandType.DOWNLOAD_ERROR_LOG:
 						case CommandType.ERASE_EEPROM: 
 							// The search for "End," starts past this offset, so a body that
 							// contains "End," is not cut short.
@@ -171,7 +171,7 @@ namespace Communication
 							// The size field is read as hex from characters 9 to 12 and capped at
 							// 128. For example, "0040" adds 64, giving a search start of 80.
 							n = Convert.ToUInt16(input_message.Substring(9, 4),16);
-							body_start_index += Math.Min((int)n,128); // 191102
+							body_start_index += Math.Min((int)n,128);
 							break;
 						case CommandType.SERIAL_TEST:
 							body_start_index = 91; //advance 91 bytes
