@@ -82,7 +82,7 @@ namespace CP210xTools
 		public static extern void CloseHandle(IntPtr handle);
 		#endregion
 
-		#region CloseHandle
+		#region Status
         /// <summary>
         /// Returns status when last function was used
         /// </summary>

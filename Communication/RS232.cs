@@ -92,8 +92,6 @@ namespace Communication
             ArrayList strArray = new ArrayList();
 
             short[] ss = null;
-            MSComm _testrs232;
-            _testrs232 = new MSCommClass();
             ss = RS232.AvailableComPorts();
 
             if (ss == null)

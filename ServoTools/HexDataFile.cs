@@ -185,22 +185,22 @@ namespace ServoTools
 				}
 				lsb = new StreamReader(lsbname);
 				msb = new StreamReader(msbname);
-				string line = null;
-				string line2 = null;
+				string lsb_line = null;
+				string msb_line = null;
 				// Reads both files line by line in lockstep, one block per line pair, until the
 				// lsb file ends.
 				do
 				{
-					line = lsb.ReadLine();
-					line2 = msb.ReadLine();
-					if (line != null)
+					lsb_line = lsb.ReadLine();
+					msb_line = msb.ReadLine();
+					if (lsb_line != null)
 					{
-						HexDataBlock block = ParseTektronixHex(line);
-						HexDataBlock block2 = ParseTektronixHex(line2);
-						HexDataBlock combined = HexDataBlock.Combine(block2, block);
+						HexDataBlock lsb_block = ParseTektronixHex(lsb_line);
+						HexDataBlock msb_block = ParseTektronixHex(msb_line);
+						HexDataBlock combined = HexDataBlock.Combine(msb_block, lsb_block);
 						blocks.Add(combined);
 					}
-				} while(line!=null);
+				} while(lsb_line!=null);
 				lsb.Close();
 				msb.Close();
 				return true;
@@ -229,23 +229,23 @@ namespace ServoTools
 
                 lsb = new StreamWriter(lsbname);
                 msb = new StreamWriter(msbname);
-                dot_index = 0;
+                int block_number = 0;
                 foreach (HexDataBlock block in blocks)
                 {
                     // Record length counts the characters after '%': 14 plus two hex digits a
                     // byte, e.g. size 4 gives "%16".
                     int length = 14 + 2 * block.size;
-                    dot_index++;
+                    block_number++;
                     // Record type 8 for the last block and 6 for the others. "**" holds the place
                     // of the checksum until it is computed.
-                    string s = '%' + String.Format("{0:X2}", length) + ((dot_index >= blocks.Count) ? '8' : '6') + "**";
+                    string s = '%' + String.Format("{0:X2}", length) + ((block_number >= blocks.Count) ? '8' : '6') + "**";
                     // Address length digit: the address follows as 8 hex digits.
                     s += 8;
                     s += String.Format("{0:X8}", block.address);
 
                     string msbstring = s;
                     string lsbstring = s;
-                    int checksum = 0;
+                    int lsb_checksum = 0;
                     for (int i = 0; i < block.size; i++)
                     {
                         ushort value = block.data[i];
@@ -255,15 +255,15 @@ namespace ServoTools
                     // Checksum is the sum of the digit values of the length and type characters
                     // plus every character after the checksum field, kept to 8 bits, matching the
                     // check in ParseTektronixHex.
-                    checksum += TektronixValue(s[1]) + TektronixValue(s[2]) + TektronixValue(s[3]);
-                    int checksum1 = checksum;
+                    lsb_checksum += TektronixValue(s[1]) + TektronixValue(s[2]) + TektronixValue(s[3]);
+                    int msb_checksum = lsb_checksum;
                     for (int i = 6; i < lsbstring.Length; i++)
                     {
-                        checksum += TektronixValue(lsbstring[i]);
-                        checksum1 += TektronixValue(msbstring[i]);
+                        lsb_checksum += TektronixValue(lsbstring[i]);
+                        msb_checksum += TektronixValue(msbstring[i]);
                     }
-                    lsbstring = lsbstring.Replace("**", String.Format("{0:X2}", (checksum & 0xFF)));
-                    msbstring = msbstring.Replace("**", String.Format("{0:X2}", (checksum1 & 0xFF)));
+                    lsbstring = lsbstring.Replace("**", String.Format("{0:X2}", (lsb_checksum & 0xFF)));
+                    msbstring = msbstring.Replace("**", String.Format("{0:X2}", (msb_checksum & 0xFF)));
 
                     lsb.WriteLine(lsbstring);
                     msb.WriteLine(msbstring);

@@ -92,11 +92,11 @@ namespace Utilities
 		/// </summary>
 		public static void DelayUS( int microseconds)
 		{
-			DateTime Timer1 = DateTime.Now;
-			long long_val = 0;
+			DateTime start = DateTime.Now;
+			long elapsed_us = 0;
 					
-			while (long_val < microseconds)
-				long_val = (DateTime.Now.Ticks - Timer1.Ticks)/10;
+			while (elapsed_us < microseconds)
+				elapsed_us = (DateTime.Now.Ticks - start.Ticks)/10;
 		}
 
 		public static string GetProgramDirectory()
