@@ -288,7 +288,7 @@ namespace Communication
 
         private void databitCB_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == '\x001b')
+            if (e.KeyChar == '\x1b')
             {
                 base.Close();
                 return;

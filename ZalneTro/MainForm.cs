@@ -1324,18 +1324,18 @@ namespace ZalneTro
 				}
 
 				DeviceControlPanel dlg = new DeviceControlPanel(comm);
-				string bypoint = "C:\\ZirconII\\Production Firmware\\Debug\\Zircon_II_product.out";
+				string build_file = "C:\\ZirconII\\Production Firmware\\Debug\\Zircon_II_product.out";
 				// The fixed path is tried first, then the program directory. If neither file
 				// exists, the dialog opens with no file selected.
-				if (System.IO.File.Exists(bypoint) == true)
+				if (System.IO.File.Exists(build_file) == true)
 				{
-					dlg.flashProgrammer1.SelectFile(bypoint);
+					dlg.flashProgrammer1.SelectFile(build_file);
 				}
 				else
 				{
-					string bypath = Utilities.Utils.GetProgramDirectory() + "Zircon_II_product.out";
-					if (System.IO.File.Exists(bypath) == true)
-						dlg.flashProgrammer1.SelectFile(bypath);
+					string program_dir_file = Utilities.Utils.GetProgramDirectory() + "Zircon_II_product.out";
+					if (System.IO.File.Exists(program_dir_file) == true)
+						dlg.flashProgrammer1.SelectFile(program_dir_file);
 				}
 				dlg.ShowDialog();
 
